@@ -1,0 +1,7 @@
+namespace BeastBreaker.Expedition.Companions {
+  /// <summary>
+  /// No members; all behaviour comes from Companion.
+  /// </summary>
+  public class Granny : Companion {
+  }
+}

@@ -1,0 +1,65 @@
+using BeastBreaker.Beasts;
+using BeastBreaker.Data;
+using BeastBreaker.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Galnefen.Localization;
+
+namespace BeastBreaker.Expedition
+{
+    /// <summary>
+    /// One strength or weakness slot; until revealed it shows the unknown string and tooltip in
+    /// place of the real ones.
+    /// </summary>
+    public class TrackingBeastTraitView : ShowTooltipWhenSelected
+    {
+        [SerializeField]
+        private TextView label = default;
+
+        [SerializeField]
+        private Image revealedBg = default;
+        
+        [SerializeField]
+        private string unknownString = default;
+        
+        [SerializeField]
+        private string revealedString = default;
+
+        [SerializeField]
+        private TooltipData unknownTooltip = default;
+
+        private TooltipData tooltipData = default;
+
+        private bool isRevealed;
+
+        public void SetData(TooltipData tooltip)
+        {
+            tooltipData = tooltip;
+            // With a null tooltip the view is left unchanged; SetRevealed would throw, since it
+            // reads tooltipData's short name.
+            if (tooltip != null)
+            {
+                // Keeps the previous revealed state, so a slot that was revealed stays revealed
+                // when new data is assigned.
+                SetRevealed(isRevealed);
+            }
+        }
+
+        public void SetRevealed(bool isRevealed)
+        {
+            this.isRevealed = isRevealed;
+            revealedBg.enabled = isRevealed;
+            label.SetString(isRevealed ? revealedString : unknownString, tooltipData.GetShortName());
+        }
+
+        protected override TooltipDetail GetTooltipDetails()
+        {
+            if (isRevealed == false)
+            {
+                return unknownTooltip.details;
+            }
+
+            return tooltipData.details;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using BeastBreaker.Expedition;
+
+namespace BeastBreaker.RegionObjects
+{
+    public class SpawnSite : RegionObject
+    {
+        
+    }
+}
