@@ -104,7 +104,7 @@ namespace BeastBreaker.Expedition
             return region.GetPath(origin, target, validator);
         }
 
-        protected Task TravelTo(List<RegionCell> path, bool targetCellCenter)
+        protected Task TravelTo(List<RegionCell> path, bool targetCellCenter = false)
         {
             return character.party.TravelToPosition(character, path, VoSingleton<RegionViewController>.I.expeditionData.biome.trackingMoveSound, targetCellCenter);
         }

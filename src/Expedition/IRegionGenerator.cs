@@ -7,6 +7,14 @@ using UnityEngine;
 
 namespace BeastBreaker.Expedition
 {
+    public interface IRegionGenerator
+    {
+        /// <summary>
+        /// The seed is passed so each implementation can make generation repeatable.
+        /// </summary>
+        Task<Region> Generate(int seed);
+    }
+
     internal class RegionGenerationException : Exception
     {
         public RegionGenerationException() { }

@@ -4,9 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BeastBreaker.Creature;
-using Data.Expedition;
-using Data.Missions;
 using UnityEngine;
 
 #endregion

@@ -1,9 +1,7 @@
 using System;
-using BeastBreaker.Audio;
-using BeastBreaker.Expedition.Data;
 using UnityEngine;
-using Vodeo;
-using Vodeo.Localization;
+using Galnefen;
+using Galnefen.Localization;
 
 namespace BeastBreaker.Expedition
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
-using Vodeo.Attributes;
+using Galnefen.Attributes;
 
 namespace BeastBreaker.Expedition
 {

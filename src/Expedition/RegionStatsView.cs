@@ -6,7 +6,7 @@ using BeastBreaker.Resources;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
-using Vodeo;
+using Galnefen;
 
 namespace BeastBreaker.Expedition
 {

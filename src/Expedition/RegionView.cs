@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Vodeo;
+using Galnefen;
 
 namespace BeastBreaker.Expedition {
     public class RegionView : MonoBehaviour {

@@ -6,7 +6,6 @@ using UnityEngine;
 using Galnefen;
 using BeastBreaker.AssetManagement;
 using BeastBreaker.Data;
-using UnityEngine.Assertions;
 using BeastBreaker.Dialogue;
 using BeastBreaker.Save;
 using BeastBreaker.Resources;
@@ -677,8 +676,7 @@ namespace BeastBreaker.Expedition {
             SoundController.I.StopAmbience(expeditionData.biome.ambienceTrack);
 
             switch (endCondition) {
-                case RegionEndCondition.Loss_OutOfTurns:
-                case RegionEndCondition.Loss_OutOfResources:
+                case RegionEndCondition.SettlementDestroyed:
                     SoundController.I.StopMusic(expeditionData.biome.musicTrack);
                     SoundController.I.PlayMusic(expeditionData.biome.loseTrack);
 
@@ -688,7 +686,7 @@ namespace BeastBreaker.Expedition {
                     await GlobalGameData.I.dialogueManager.Trigger(DialogueScriptTrigger.BeastSightedLoss);
                     break;
 
-                case RegionEndCondition.Victory_NormalEncounter:
+                case RegionEndCondition.FightInitiatedByBeast:
                 case RegionEndCondition.FightInitiatedByPlayer:
                     TrackingData data = new TrackingData() {
                         beastIdentity    = beastIdentity,
@@ -703,6 +701,10 @@ namespace BeastBreaker.Expedition {
                     };
 
                     BBToolbox.I.sceneTransitioner.TransitionToScene(SceneID.Battle, expeditionData, data);
+                    break;
+
+                case RegionEndCondition.Quit:
+                    BBToolbox.I.sceneTransitioner.TransitionToScene(SceneID.SettlementMain, expeditionData);
                     break;
 
                 default:
@@ -802,6 +804,7 @@ namespace BeastBreaker.Expedition {
             Element,
             Strength,
             Weakness,
+            WanderTimer,
         }
 
 

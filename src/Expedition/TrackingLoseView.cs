@@ -1,11 +1,9 @@
 using System;
-using BeastBreaker.Audio;
 using BeastBreaker.Data;
 using Galnefen;
 using Galnefen.Localization;
 using UnityEngine;
 using UnityEngine.UI;
-using Utilities;
 
 namespace BeastBreaker.Expedition
 {

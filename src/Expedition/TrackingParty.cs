@@ -86,7 +86,7 @@ namespace BeastBreaker.Expedition
             }
             // Runs on both branches, so a null path still plays the sound once and resets the
             // character to idle.
-            character.SetIsRunning(false, flipX: true);
+            character.SetIsRunning(false, faceRight: true);
         }
 
         public async Task TravelToPosition(List<RegionCell> path, string moveSound)

@@ -1,8 +1,6 @@
 using BeastBreaker.AssetManagement;
 using BeastBreaker.Data;
-using BeastBreaker.Scripting.Requirements;
 using BeastBreaker.Shared;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;

@@ -8,7 +8,6 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Galnefen;
 using Galnefen.Localization;
-using Galnefen.UI;
 
 
 namespace BeastBreaker.Expedition

@@ -5,7 +5,7 @@ using BeastBreaker.Resources;
 using DG.Tweening;
 using UnityAsync;
 using UnityEngine;
-using Vodeo;
+using Galnefen;
 
 namespace BeastBreaker.Expedition.Tutorials {
   public class TrackingTutorial1Controller : Shared.Tutorial.TutorialController {

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using BeastBreaker.AssetManagement;
 using UnityEngine;
-using Vodeo;
+using Galnefen;
 
 namespace BeastBreaker.Expedition.Tutorials {
   public class TrackingTutorial2Controller : Shared.Tutorial.TutorialController {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
-using Vodeo;
+using Galnefen;
 
 namespace BeastBreaker.Expedition.Tutorials {
   public class Tutorial1Generator : MonoBehaviour, IRegionGenerator {
