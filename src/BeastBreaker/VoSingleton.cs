@@ -1,0 +1,33 @@
+using UnityEngine;
+
+namespace BeastBreaker
+{
+    /// <summary>
+    /// Scene singleton: the instance registers itself as I in Awake and is forgotten when it is
+    /// destroyed, so I is null whenever no live instance exists.
+    /// </summary>
+    public class VoSingleton<T> : MonoBehaviour where T : MonoBehaviour
+    {
+        private static T instance;
+
+        // A destroyed instance compares equal to null, so I is null even if OnDestroy was not run.
+        public static T I => instance != null ? instance : null;
+
+        public virtual void Awake()
+        {
+            if (instance != null && instance != this)
+            {
+                Debug.LogWarning($"A second {typeof(T).Name} woke up; it replaces the first as {typeof(T).Name}.I");
+            }
+            instance = this as T;
+        }
+
+        protected virtual void OnDestroy()
+        {
+            if (instance == this)
+            {
+                instance = null;
+            }
+        }
+    }
+}

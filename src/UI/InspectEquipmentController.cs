@@ -1,0 +1,54 @@
+using System.Threading.Tasks;
+using BeastBreaker.Data.Equipment;
+using Galnefen;
+using UnityEngine;
+
+namespace BeastBreaker.UI
+{
+    /// <summary>
+    /// Equipment inspector: shows one item (held in `shownText`) and resolves when the player
+    /// confirms, cancels or presses the close button.
+    /// </summary>
+    public class InspectEquipmentController : MonoBehaviour
+    {
+        [SerializeField] private Canvas canvas;
+        [SerializeField] private ToggleButton closeButton;
+
+        public string shownText;
+
+        private TaskCompletionSource<bool> closed;
+
+        private void OnEnable()
+        {
+            closeButton.onConfirm += Close;
+        }
+
+        private void OnDisable()
+        {
+            closeButton.onConfirm -= Close;
+        }
+
+        public void OverrideCamera(Camera camera)
+        {
+            canvas.worldCamera = camera;
+        }
+
+        public Task Resolve(Equipment equipment, bool upgraded)
+        {
+            shownText = $"{equipment.displayName}{(upgraded ? " (upgraded)" : "")}: {equipment.description}";
+            Debug.Log("Inspecting " + shownText);
+            closed = new TaskCompletionSource<bool>();
+            return closed.Task;
+        }
+
+        private void Update()
+        {
+            if (GalnefenInput.I.IsConfirmButtonDown() || GalnefenInput.I.IsCancelButtonDown()) Close();
+        }
+
+        private void Close()
+        {
+            closed?.TrySetResult(true);
+        }
+    }
+}
