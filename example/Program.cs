@@ -38,7 +38,7 @@ namespace BeastBreaker.Example
         {
             var positional = new List<string>();
             string beast = null;
-            string[] companions = { "Alchemilla", "Poppy", "Jonquil" };
+            string[] companions = { "granny", "alchemilla", "poppy" };
             bool testSetup = false;
             for (int i = 0; i < args.Length; i++)
             {
@@ -48,7 +48,7 @@ namespace BeastBreaker.Example
                 else if (args[i] == "-h" || args[i] == "--help") { Console.WriteLine(Usage + "\n" + Help); return 0; }
                 else positional.Add(args[i]);
             }
-            string biome = positional.ElementAtOrDefault(0) ?? "Forest";
+            string biome = positional.ElementAtOrDefault(0) ?? "forest";
             string location = positional.ElementAtOrDefault(1);
             string quest = positional.ElementAtOrDefault(2);
 
@@ -74,7 +74,7 @@ namespace BeastBreaker.Example
                 Console.Write("> ");
                 var line = Console.ReadLine();
                 if (line == null) break;
-                Console.WriteLine(line);
+                if (Console.IsInputRedirected) Console.WriteLine(line);
                 var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 0) continue;
                 if (words[0] == "quit" || words[0] == "exit") return 0;

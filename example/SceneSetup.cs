@@ -70,6 +70,9 @@ namespace BeastBreaker.Example
         // Loading content (the Addressables stand-in completes on later frames)
         // ========================================
 
+        /// <summary>A short name ("forest") stands for the key under its kind's folder ("biome/forest").</summary>
+        public static string Key(string kind, string key) => key == null || key.Contains('/') ? key : $"{kind}/{key}";
+
         public static T Load<T>(string key)
         {
             var handle = Addressables.LoadAssetAsync<T>(key);
@@ -99,18 +102,20 @@ namespace BeastBreaker.Example
             persistentRoot = go("Persistent", null);
             persistentRoot.SetActive(false);
             var p = persistentRoot.transform;
-            Add<GlobalGameData>(go("GlobalGameData", p));
-            Add<BBToolbox>(go("BBToolbox", p));
-            Add<SoundController>(go("SoundController", p));
-            Add<AssetManager>(go("AssetManager", p));
-            Add<SaveSystem>(go("SaveSystem", p));
+            // These build what they miss themselves (BBToolbox: transitioner and pause menu; WorldCamera: shaker).
+            go("GlobalGameData", p).AddComponent<GlobalGameData>();
+            go("BBToolbox", p).AddComponent<BBToolbox>();
+            go("SoundController", p).AddComponent<SoundController>();
+            go("AssetManager", p).AddComponent<AssetManager>();
+            go("SaveSystem", p).AddComponent<SaveSystem>();
             var camObject = go("WorldCamera", p);
             camera = camObject.AddComponent<Camera>();
             camera.orthographic = true;
             camera.transform.position = new Vector3(0, 0, -10);
             camObject.tag = "MainCamera";
             shared[typeof(Camera)] = camera;
-            worldCamera = Add<WorldCamera>(camObject);
+            worldCamera = camObject.AddComponent<WorldCamera>();
+            worldCamera.camera = camera;
             shared[typeof(WorldCamera)] = worldCamera;
             persistentRoot.SetActive(true);
             GlobalGameData.I.NewGame();
@@ -285,17 +290,20 @@ namespace BeastBreaker.Example
             {
                 testSetup = Make<TestSetup>("TestSetup", r);
                 testSetup.Set("regionViewController", rvc)
-                    .Set("companions", testKeys.companions.Select(Load<CompanionData>).ToArray())
+                    .Set("companions", testKeys.companions.Select(k => Load<CompanionData>(Key("companion", k))).ToArray())
                     .Set("armor", Load<ArmorSetData>(testKeys.armor))
                     .Set("weapons", testKeys.weapons.Select(Load<Weapon>).ToArray())
-                    .Set("beastIdentity", Load<BeastIdentity>(testKeys.beast))
-                    .Set("biomeData", Load<BiomeData>(testKeys.biome))
+                    .Set("beastIdentity", Load<BeastIdentity>(Key("beast", testKeys.beast)))
+                    .Set("biomeData", Load<BiomeData>(Key("biome", testKeys.biome)))
                     .Set("overrideSeed", testKeys.location ?? "");
             }
 
             // Everything else the views name: a child per missing reference, as in the scene file.
             foreach (var component in shared.Values.OfType<Component>().Where(x => x.transform.IsChildOf(r)).ToList())
                 Wiring.Fill(component, shared, NewSceneObject);
+
+            // Views that open and close start closed, as saved in the scene.
+            foreach (var closed in new OpenCloseView[] { choice.view, lose.view, equipmentMenu.view }) closed.gameObject.SetActive(false);
 
             root.SetActive(true);
         }
@@ -326,16 +334,16 @@ namespace BeastBreaker.Example
         public ExpeditionData StartRegion(string biomeKey, string locationName = null, string questKey = null,
             string beastKey = null, IEnumerable<string> companionKeys = null, bool settle = true)
         {
-            var biome = Load<BiomeData>(biomeKey);
+            var biome = Load<BiomeData>(Key("biome", biomeKey));
             var avatar = GlobalGameData.I.avatarData;
-            if (companionKeys != null) avatar.selectedCompanions.AddRange(companionKeys.Select(Load<CompanionData>));
+            if (companionKeys != null) avatar.selectedCompanions.AddRange(companionKeys.Select(k => Load<CompanionData>(Key("companion", k))));
             if (!avatar.currentBiomes.Contains(biome)) avatar.currentBiomes.Add(biome);
             expedition = new ExpeditionData
             {
                 biome = biome,
-                beast = new BeastData(Load<BeastIdentity>(beastKey ?? defaultBeastKey), biome.maxBeastLevel),
+                beast = new BeastData(Load<BeastIdentity>(Key("beast", beastKey) ?? defaultBeastKey), biome.maxBeastLevel),
                 locationName = locationName ?? biome.locationNames.First(),
-                quest = questKey == null ? null : Load<QuestData>(questKey),
+                quest = questKey == null ? null : Load<QuestData>(Key("quest", questKey)),
             };
             var data = new SceneData(expedition, new SceneTransitioner.SceneTransitionMetadata());
             if (testSetup != null) testSetup.OnReceivedData(data);
@@ -412,7 +420,8 @@ namespace BeastBreaker.Example
 
         public static bool Matches(ToggleButton b, string name) =>
             string.Equals(Clean(b.gameObject.name), name, StringComparison.OrdinalIgnoreCase) ||
-            b.GetComponentsInChildren<TextView>().Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase));
+            b.GetComponentsInChildren<TextView>().Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase)) ||
+            b.GetComponent<TrackingRecipeView>()?.data is Object recipe && string.Equals(recipe.Get("displayName") as string, name, StringComparison.OrdinalIgnoreCase);
 
         public static string Clean(string objectName) => objectName.Replace("(Clone)", "");
 

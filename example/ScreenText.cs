@@ -120,7 +120,7 @@ namespace BeastBreaker.Example
             var tile = rvc.tileInfoView;
             var tileName = Label(tile, "nameLabel");
             if (tileName != "") sb.Append($"tile info: {tileName} - {Label(tile, "descriptionLabel")}\n");
-            var tooltips = Object.FindObjectsOfType<ShowTooltipWhenSelected>().Where(x => x.tooltip != null).Select(x => x.tooltip).ToList();
+            var tooltips = Object.FindObjectsOfType<ShowTooltipWhenSelected>().Where(x => !string.IsNullOrEmpty(x.tooltip)).Select(x => x.tooltip).ToList();
             if (tooltips.Count > 0) sb.Append("tooltip: " + string.Join(" / ", tooltips) + "\n");
             foreach (var overlay in Object.FindObjectsOfType<DialogueOverlayController>().Where(x => x.currentLine != null))
                 sb.Append($"dialogue: {overlay.currentLine}   (confirm to go on)\n");
@@ -138,6 +138,35 @@ namespace BeastBreaker.Example
             var view = traits.Get(field) as TrackingBeastTraitView;
             if (view == null || !view.gameObject.activeInHierarchy) return "";
             return $" | {name}: {Label(view, "label")}";
+        }
+
+        static string Texts(Component root) => string.Join(" / ", root.GetComponentsInChildren<TextView>()
+            .Where(t => !(t.GetComponentInParent<ToggleButton>())).Select(t => t.text).Where(x => x != ""));
+
+        static bool On(Component c, string field) => c.Get<GameObject>(field).activeInHierarchy;
+
+        /// <summary>The open dialogs and menus: their texts (buttons are listed below them).</summary>
+        public static string Dialogs(RegionViewController rvc)
+        {
+            var sb = new StringBuilder();
+            foreach (var view in Object.FindObjectsOfType<OpenCloseView>())
+                sb.Append($"open: {view.name}: {Texts(view)}\n");
+            var recipes = rvc.recipesViewController;
+            if (recipes.gameObject.activeInHierarchy)
+            {
+                var prompts = new[] { "costWarning", "settlementWarning", "inventoryFullWarning", "craftPrompt" }.Where(x => On(recipes, x));
+                sb.Append($"open: crafting menu{(recipes.isReady ? "" : " (opening)")}: {Texts(recipes.Get<Component>("detailsView"))}" +
+                    $" | prompt: {string.Join(", ", prompts.DefaultIfEmpty("-"))}\n  recipes: ");
+                sb.Append(string.Join("  ", recipes.GetComponentsInChildren<TrackingRecipeView>().Where(v => v.data != null).Select(v =>
+                    $"[{(v.data as Object).Get("displayName")} cost {Res(v.Get<ResourceView>("materialCost"))}{(v.Get<ToggleButton>("toggleButton").isUsable ? "" : " (can't craft)")}]")));
+                sb.Append('\n');
+            }
+            var companions = rvc.companions.view;
+            if (companions.promptObjects.Length > 0 && companions.promptObjects[0].activeInHierarchy)
+                sb.Append($"companion prompt: {companions.promptHeaderStringEvent.text} - {companions.promptFieldStringEvent.text} (click a cell or cancel)\n");
+            var pause = Object.FindObjectsOfType<PauseMenu>().FirstOrDefault();
+            if (pause != null) sb.Append($"open: pause menu{(pause.warnOnQuit ? $" (quit warning: {pause.unsavedAlertContent})" : "")}\n");
+            return sb.ToString();
         }
 
         /// <summary>Open dialogs and menus with their visible buttons (name, label, usable).</summary>
@@ -167,7 +196,7 @@ namespace BeastBreaker.Example
         public static string All(SceneSetup scene)
         {
             var rvc = scene.rvc;
-            return $"--- frame {EngineHost.frameCount} ---\n{Map(rvc)}{Objects(rvc)}\n{Panels(rvc)}{Buttons(scene)}";
+            return $"--- frame {EngineHost.frameCount} ---\n{Map(rvc)}{Objects(rvc)}\n{Panels(rvc)}{Dialogs(rvc)}{Buttons(scene)}";
         }
     }
 }

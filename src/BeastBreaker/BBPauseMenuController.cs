@@ -35,7 +35,7 @@ namespace BeastBreaker
             var menu = GetComponent<PauseMenu>();
             if (menu.warnOnQuit && !string.IsNullOrEmpty(menu.unsavedAlertContent))
             {
-                Debug.LogWarning(menu.unsavedAlertContent);
+                Debug.Log($"Quit warning shown: {menu.unsavedAlertContent}");
             }
             menu.Unpause(new PauseResult() { type = UnpauseType.Custom, customType = abandonResult });
         }

@@ -24,7 +24,7 @@ namespace BeastBreaker.Data
         {
             string items = consumables == null ? "" : string.Join(", ", consumables.Select(x => x != null ? x.name : "-"));
             string clue = didFindClue ? $"clue {clueIndex + 1} of \"{clueQuest?.name}\"" : "no clue";
-            string statText = stats == null ? "" : string.Join(", ", stats.Select(x => x?.ToString()));
+            string statText = stats == null ? "" : string.Join(", ", stats.Select(x => $"{x.id} {x.value}"));
             return $"TrackingData(beast {beastIdentity?.displayName} {beastStats}, essence {(essenceData != null ? essenceData.name : "-")}, " +
                    $"consumables [{items}], {(didPlayerStartFight ? "player" : "beast")} started the fight, {clue}, stats [{statText}])";
         }

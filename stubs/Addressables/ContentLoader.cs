@@ -45,7 +45,7 @@ namespace UnityEngine.AddressableAssets
 
         /// <summary>The asset with this key as type t (a prefab's root GameObject, or its component of type t).</summary>
         public static object Load(string key, Type type)
-            => As(Get(key), type) ?? throw new InvalidKeyException(key, type);
+            => As(Get(key, type), type) ?? throw new InvalidKeyException(key, type);
 
         /// <summary>The assets with this label (or key) that are of type t, in content order.</summary>
         public static IEnumerable<object> LoadLabel(string label, Type type)
@@ -77,17 +77,16 @@ namespace UnityEngine.AddressableAssets
         }
 
         /// <summary>The built asset of a key, building it on first use (again if it was destroyed).</summary>
-        private static object Get(string key)
+        private static object Get(string key, Type type = null)
         {
             Index();
             if (built.TryGetValue(key, out object asset) && !(asset is Object o && o == null)) return asset;
-            if (!entries.TryGetValue(key, out JsonElement json)) throw new InvalidKeyException(key, typeof(object));
+            if (!entries.TryGetValue(key, out JsonElement json)) throw new InvalidKeyException(key, type ?? typeof(Object));
             try {
                 if (json.TryGetProperty("$prefab", out JsonElement prefab)) return BuildPrefab(key, prefab);
                 if (json.TryGetProperty("$sprite", out JsonElement sprite)) return built[key] = NewSprite(sprite.GetString());
                 if (!json.TryGetProperty("$type", out JsonElement typeName)) throw new ContentException("no $type, $prefab or $sprite");
-                Type type = FindType(typeName.GetString());
-                asset = New(type);
+                asset = New(FindType(typeName.GetString()));
                 if (asset is Object named) named.name = key;
                 built[key] = asset;
                 SetFields(asset, json, null);
