@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using BeastBreaker;
+using BeastBreaker.Example;
+using Galnefen;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BeastBreaker.Tests
+{
+    /// <summary>
+    /// Builds the tracking scene as the example does and records the scene hand-offs; each test
+    /// starts from a fresh engine world.
+    /// </summary>
+    public abstract class SceneTest : IDisposable
+    {
+        protected SceneSetup scene;
+        protected readonly List<(SceneID scene, SceneData data)> transitions = new List<(SceneID, SceneData)>();
+
+        protected SceneTest()
+        {
+            EngineHost.Reset();
+            GalnefenInput.Reset();
+            SceneTransitioner.onTransition += OnTransition;
+        }
+
+        void OnTransition(SceneID id, SceneData data) => transitions.Add((id, data));
+
+        /// <summary>Builds the scene and hands RegionViewController its expedition.</summary>
+        protected SceneSetup StartRegion(string biome = "forest", string location = null, string quest = null,
+            string[] companions = null, TestSetupKeys testSetup = null)
+        {
+            scene = SceneSetup.Build(testSetup);
+            if (testSetup == null) scene.StartRegion(biome, location, quest, companionKeys: companions);
+            return scene;
+        }
+
+        public void Dispose()
+        {
+            SceneTransitioner.onTransition -= OnTransition;
+            EngineHost.Reset();
+        }
+    }
+}
