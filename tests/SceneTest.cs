@@ -31,10 +31,12 @@ namespace BeastBreaker.Tests
 
         /// <summary>Builds the scene and hands RegionViewController its expedition.</summary>
         protected SceneSetup StartRegion(string biome = "forest", string location = null, string quest = null,
-            string[] companions = null, TestSetupKeys testSetup = null)
+            string[] companions = null, bool unlockedConditions = false, string clueQuest = null, TestSetupKeys testSetup = null)
         {
             scene = SceneSetup.Build(testSetup);
-            if (testSetup == null) scene.StartRegion(biome, location, quest, companionKeys: companions);
+            if (testSetup != null) return scene;
+            scene.SetUpAvatar(companions, unlockedConditions: unlockedConditions, clueQuestKey: clueQuest, biomeKey: biome);
+            scene.StartRegion(biome, location, quest);
             return scene;
         }
 
