@@ -12,8 +12,12 @@ namespace BeastBreaker.Example
     public static class Program
     {
         const string Usage =
-            "usage: dotnet run --project example -- [biome] [location] [quest] [--beast KEY] [--companions K1,K2,..] [--test-setup]\n" +
-            "  biome, quest, beast and companions are content keys (src/Content); location is a location name (the map seed).";
+            "usage: dotnet run --project example -- [biome] [location] [quest] [--beast KEY] [--companions K1,K2,..] [--conditions]\n" +
+            "                                      [--clues QUEST] [--test-setup]\n" +
+            "  biome, quest, beast and companions are content keys (src/Content; \"forest\" = \"biome/forest\"); location is a\n" +
+            "  location name (the map seed). Defaults: forest, its first location, no quest, companions granny,alchemilla,poppy.\n" +
+            "  --conditions: beast conditions unlocked; --clues QUEST: an expedition needing clues from this biome is on offer;\n" +
+            "  --test-setup: no region is started: the scene's TestSetup button does it (press Test Setup).";
 
         const string Help =
             "commands:\n" +
@@ -39,12 +43,15 @@ namespace BeastBreaker.Example
             var positional = new List<string>();
             string beast = null;
             string[] companions = { "granny", "alchemilla", "poppy" };
-            bool testSetup = false;
+            bool testSetup = false, conditions = false;
+            string clues = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--beast" && i + 1 < args.Length) beast = args[++i];
                 else if (args[i] == "--companions" && i + 1 < args.Length) companions = args[++i].Split(',', StringSplitOptions.RemoveEmptyEntries);
                 else if (args[i] == "--test-setup") testSetup = true;
+                else if (args[i] == "--conditions") conditions = true;
+                else if (args[i] == "--clues" && i + 1 < args.Length) clues = args[++i];
                 else if (args[i] == "-h" || args[i] == "--help") { Console.WriteLine(Usage + "\n" + Help); return 0; }
                 else positional.Add(args[i]);
             }
@@ -57,8 +64,9 @@ namespace BeastBreaker.Example
             SceneSetup scene;
             try
             {
-                scene = SceneSetup.Build(testSetup ? new TestSetupKeys { biome = biome, beast = beast ?? SceneSetup.defaultBeastKey, location = location, companions = companions, armor = "StarterArmor", weapons = new[] { "StarterSword" } } : null);
-                if (!testSetup) scene.StartRegion(biome, location, quest, beast, companions);
+                scene = SceneSetup.Build(testSetup ? new TestSetupKeys { biome = biome, beast = beast ?? SceneSetup.defaultBeastKey, location = location, companions = companions, armor = "leather", weapons = new[] { "sword", "bow" } } : null);
+                scene.SetUpAvatar(testSetup ? null : companions, testSetup ? null : new[] { "sword", "bow" }, testSetup ? null : "leather", conditions, clues, biome);
+                if (!testSetup) scene.StartRegion(biome, location, quest, beast);
                 else scene.Settle();
             }
             catch (ArgumentException e)
@@ -175,6 +183,8 @@ namespace BeastBreaker.Example
             string s => $"\"{s}\"",
             UnityEngine.Object o => o == null ? "null" : o.name,
             System.Collections.IEnumerable e => "[" + string.Join(", ", e.Cast<object>().Select(Value)) + "]",
+            _ when v.GetType().IsClass && v.GetType().GetMethod("ToString", Type.EmptyTypes).DeclaringType == typeof(object) =>
+                "{" + string.Join(", ", v.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Select(f => $"{f.Name} {Value(f.GetValue(v))}")) + "}",
             _ => v.ToString(),
         };
     }

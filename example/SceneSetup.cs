@@ -9,6 +9,7 @@ using BeastBreaker.Data.Equipment;
 using BeastBreaker.DebugTools;
 using BeastBreaker.Expedition;
 using BeastBreaker.Save;
+using BeastBreaker.UI.WeaponSelection;
 using Galnefen;
 using Galnefen.Localization;
 using UnityEngine;
@@ -152,6 +153,16 @@ namespace BeastBreaker.Example
 
             var equipmentMenu = Make<TrackingEquipmentMenuController>("EquipmentMenu", c);
             equipmentMenu.inspectPrefab = Prefab<BeastBreaker.UI.InspectEquipmentController>("InspectEquipment");
+            var equipmentView = equipmentMenu.view = Make<TrackingEquipmentMenuView>("EquipmentMenuView", equipmentMenu.transform);
+            var equipmentGroup = equipmentView.buttonGroup = Make<ToggleButtonGroup>("equipmentButtons", equipmentView.transform, false);
+            equipmentView.equipGrid = Add<EquipGridView>(go("equipGrid", equipmentGroup.transform));
+            equipmentView.equipGrid.weaponPool = go("weaponPool", equipmentView.equipGrid.transform).AddComponent<PrefabPool>();
+            var weaponPrefab = Prefab<WeaponView>("weapon");
+            weaponPrefab.gameObject.AddComponent<ToggleButton>();
+            equipmentView.equipGrid.weaponPool.prefab = weaponPrefab;
+            equipmentView.armorView = Add<ArmorView>(go("armorView", equipmentGroup.transform));
+            equipmentView.armorView.gameObject.AddComponent<ToggleButton>();
+            equipmentView.closeButton = Add<ToggleButton>(go("closeButton", equipmentGroup.transform));
             equipmentMenu.uiCamera = camera;
             var stats = Make<RegionStatsView>("RegionStatsView", c);
             stats.consumableViews = Enumerable.Range(0, 3)
@@ -168,6 +179,7 @@ namespace BeastBreaker.Example
                     .Set("unknownString", "Unknown").Set("revealedString", "{0}")
                     .Set("unknownTooltip", Tooltip("Unknown", "Gain recon next to the beast to learn this.")));
             var pools = Make<TrackingCorruptionPoolsViewController>("CorruptionPoolsView", c);
+            pools.gameObject.AddComponent<CanvasGroup>(); // faded by the first tutorial
             var poolsGroup = go("pool", pools.transform);
             var poolPool = poolsGroup.AddComponent<PrefabPool>();
             var poolPrefab = Prefab<TrackingCorruptionPoolView>("CorruptionPool");
@@ -218,6 +230,7 @@ namespace BeastBreaker.Example
             lose.view = Make<TrackingLoseView>("TrackingLoseView", lose.transform);
             var loseGroup = Make<ToggleButtonGroup>("loseButtons", lose.view.transform, false);
             lose.view.Set("toggleButtonGroup", loseGroup).Set("returnHomeButton", Add<ToggleButton>(go("returnHomeButton", loseGroup.transform)));
+            lose.view.Set("settlementText", Add<TextView>(go("settlementText", lose.view.transform))).Get<TextView>("settlementText").localizedString = "The beast has destroyed the settlement at {0}.";
 
             var ritual = Make<RitualLocationViewController>("RitualLocation", c);
             var indicators = go("directionIndicatorPool", ritual.transform).AddComponent<PrefabPool>();
@@ -227,7 +240,10 @@ namespace BeastBreaker.Example
             var recipes = Make<TrackingRecipesViewController>("Recipes", c);
             var recipeGroup = Make<ToggleButtonGroup>("recipeButtons", recipes.transform, false);
             recipes.Set("toggleButtonGroup", recipeGroup);
-            var recipePrefab = Prefab<TrackingRecipeView>("recipe");
+            TrackingRecipeView WithContents(TrackingRecipeView v) => v.Set("contents", new[] { "materialIcon", "materialCost", "consumableView", "essenceView" }
+                .Select(x => v.Get<Component>(x).gameObject).ToArray());
+            var recipePrefab = WithContents(Prefab<TrackingRecipeView>("recipe"));
+            recipes.Set("diviningRodView", WithContents(Add<TrackingRecipeView>(go("diviningRodView", recipes.transform))));
             foreach (var poolName in new[] { "essenceViewPool", "consumableViewPool" })
             {
                 var pool = go(poolName, recipeGroup.transform).AddComponent<PrefabPool>();
@@ -291,8 +307,8 @@ namespace BeastBreaker.Example
                 testSetup = Make<TestSetup>("TestSetup", r);
                 testSetup.Set("regionViewController", rvc)
                     .Set("companions", testKeys.companions.Select(k => Load<CompanionData>(Key("companion", k))).ToArray())
-                    .Set("armor", Load<ArmorSetData>(testKeys.armor))
-                    .Set("weapons", testKeys.weapons.Select(Load<Weapon>).ToArray())
+                    .Set("armor", Load<ArmorSetData>(Key("armor", testKeys.armor)))
+                    .Set("weapons", testKeys.weapons.Select(k => Load<Weapon>(Key("weapon", k))).ToArray())
                     .Set("beastIdentity", Load<BeastIdentity>(Key("beast", testKeys.beast)))
                     .Set("biomeData", Load<BiomeData>(Key("biome", testKeys.biome)))
                     .Set("overrideSeed", testKeys.location ?? "");
@@ -328,15 +344,37 @@ namespace BeastBreaker.Example
         // ========================================
 
         /// <summary>
+        /// The player's save as earlier scenes leave it: selected companions, equipped weapons and armor,
+        /// unlocked beast conditions, and optionally an expedition on offer that needs clues from biomeKey.
+        /// </summary>
+        public void SetUpAvatar(IEnumerable<string> companionKeys, IEnumerable<string> weaponKeys = null, string armorKey = null,
+            bool unlockedConditions = false, string clueQuestKey = null, string biomeKey = null)
+        {
+            var avatar = GlobalGameData.I.avatarData;
+            avatar.unlockedConditions = unlockedConditions;
+            avatar.selectedCompanions.AddRange((companionKeys ?? new string[0]).Select(k => Load<CompanionData>(Key("companion", k))));
+            foreach (var weapon in (weaponKeys ?? new string[0]).Select(k => Load<Weapon>(Key("weapon", k))))
+                avatar.equipment.EquipWeapon(weapon, 0);
+            if (armorKey != null) avatar.equipment.EquipArmor(Load<ArmorSetData>(Key("armor", armorKey)));
+            if (clueQuestKey != null)
+            {
+                var biome = Load<BiomeData>(Key("biome", biomeKey));
+                avatar.availableExpeditions.Add(new ExpeditionData
+                {
+                    quest = Load<QuestData>(Key("quest", clueQuestKey)), clueBiome = biome, biome = biome, locationName = biome.locationNames.Last(),
+                    beast = new BeastData(Load<BeastIdentity>(defaultBeastKey), biome.maxBeastLevel),
+                });
+            }
+        }
+
+        /// <summary>
         /// Builds the expedition the previous scene would hand over and gives the scene's receivers the
         /// scene data, as the scene transitioner does after loading the tracking scene.
         /// </summary>
-        public ExpeditionData StartRegion(string biomeKey, string locationName = null, string questKey = null,
-            string beastKey = null, IEnumerable<string> companionKeys = null, bool settle = true)
+        public ExpeditionData StartRegion(string biomeKey, string locationName = null, string questKey = null, string beastKey = null, bool settle = true)
         {
             var biome = Load<BiomeData>(Key("biome", biomeKey));
             var avatar = GlobalGameData.I.avatarData;
-            if (companionKeys != null) avatar.selectedCompanions.AddRange(companionKeys.Select(k => Load<CompanionData>(Key("companion", k))));
             if (!avatar.currentBiomes.Contains(biome)) avatar.currentBiomes.Add(biome);
             expedition = new ExpeditionData
             {
@@ -345,13 +383,13 @@ namespace BeastBreaker.Example
                 locationName = locationName ?? biome.locationNames.First(),
                 quest = questKey == null ? null : Load<QuestData>(Key("quest", questKey)),
             };
-            var data = new SceneData(expedition, new SceneTransitioner.SceneTransitionMetadata());
+            GlobalGameData.I.selectedExpedition = expedition;
+            var data = new SceneData(expedition, new SceneTransitioner.SceneTransitionMetadata { from = SceneID.SettlementMain });
             if (testSetup != null) testSetup.OnReceivedData(data);
             rvc.OnReceivedData(data);
             if (settle) Settle();
             return expedition;
         }
-
 
         public bool hasStarted => rvc.Get<bool>("hasStarted");
         public bool isResolving => rvc.Get<bool>("isResolving");

@@ -110,7 +110,7 @@ namespace BeastBreaker.Example
             {
                 string V(string field) => Res(traits.Get(field) as ResourceView);
                 var element = traits.Get<BeastBreaker.Beasts.BeastElementView>("elementView").element;
-                sb.Append($"beast: {Label(traits, "nameLabel")} | element {element?.displayName ?? "-"} | level {V("lvlView")} aggro {V("ramView")}" +
+                sb.Append($"beast{(traits.GetComponent<CanvasGroup>()?.alpha == 0 ? " (panel faded out)" : "")}: {Label(traits, "nameLabel")} | element {element?.displayName ?? "-"} | level {V("lvlView")} aggro {V("ramView")}" +
                     $" strength {V("atkView")} defense {V("grwView")}" + Trait(traits, "strengthView", "strength") + Trait(traits, "weaknessView", "weakness") + "\n");
             }
             var poolViews = rvc.trackingCorruptionPoolsViewController.GetComponentsInChildren<TrackingCorruptionPoolView>().ToList();
@@ -125,7 +125,7 @@ namespace BeastBreaker.Example
             foreach (var overlay in Object.FindObjectsOfType<DialogueOverlayController>().Where(x => x.currentLine != null))
                 sb.Append($"dialogue: {overlay.currentLine}   (confirm to go on)\n");
             foreach (var view in Object.FindObjectsOfType<FoundClueView>())
-                sb.Append($"clue found: {Label(view, "nameLabel")} - {Label(view, "descriptionLabel")}   (confirm to go on)\n");
+                sb.Append($"clue found: {view.shownText}   (confirm to go on)\n");
             foreach (var view in Object.FindObjectsOfType<InspectEquipmentController>())
                 sb.Append($"inspecting: {view.shownText}   (confirm or cancel to close)\n");
             foreach (var view in Object.FindObjectsOfType<DebugToolViewController>().Where(x => x.isValuePopupOpen))
@@ -172,7 +172,10 @@ namespace BeastBreaker.Example
         /// <summary>Open dialogs and menus with their visible buttons (name, label, usable).</summary>
         public static string Buttons(SceneSetup scene)
         {
-            var groups = scene.ActiveButtons().GroupBy(b => Owner(b));
+            // Recipes are listed with the crafting menu; buttons inside another button are part of it.
+            var groups = scene.ActiveButtons()
+                .Where(b => !b.GetComponent<TrackingRecipeView>() && !(b.transform.parent && b.transform.parent.GetComponentInParent<ToggleButton>()))
+                .GroupBy(b => Owner(b));
             var sb = new StringBuilder();
             foreach (var g in groups)
                 sb.Append($"{g.Key}: ").Append(string.Join("  ", g.Select(ButtonText))).Append('\n');
@@ -190,7 +193,9 @@ namespace BeastBreaker.Example
         static string ButtonText(ToggleButton b)
         {
             var label = b.GetComponentsInChildren<TextView>().Select(t => t.text).FirstOrDefault(x => !string.IsNullOrEmpty(x));
-            return $"[{SceneSetup.Clean(b.gameObject.name)}{(label != null ? ": " + label : "")}{(b.isUsable ? "" : " (unusable)")}]";
+            // Buttons inside this one (a companion's speech bubble) are shown with it.
+            var inner = b.GetComponentsInChildren<ToggleButton>().Where(x => x != b && x.gameObject.activeInHierarchy).Select(x => " +" + SceneSetup.Clean(x.gameObject.name));
+            return $"[{SceneSetup.Clean(b.gameObject.name)}{(label != null ? ": " + label : "")}{(b.isUsable ? "" : " (unusable)")}{string.Concat(inner)}]";
         }
 
         public static string All(SceneSetup scene)

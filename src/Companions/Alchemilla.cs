@@ -25,7 +25,8 @@ namespace BeastBreaker.Companions
                 if (cell.regionObject != null && cell.regionObject.type == RegionObjectType.Tracks)
                 {
                     await character.PlayUseAbility();
-                    await RegionViewController.I.PerformRecon(targetCoords);
+                    // Once every trait is known the deck is empty and PerformRecon must not draw.
+                    if (RegionViewController.I.revealDeck.count > 0) await RegionViewController.I.PerformRecon(targetCoords);
                 }
                 else
                 {
@@ -34,6 +35,8 @@ namespace BeastBreaker.Companions
                 }
                 path.Reverse();
                 await TravelTo(path);
+                // The walk back set coords to the party's cell; OnAvatarLeaveCell hides around coords.
+                coords = targetCoords;
 
                 await Deselect(true);
             }

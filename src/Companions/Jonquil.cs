@@ -38,6 +38,8 @@ namespace BeastBreaker.Companions
 
                     path.Reverse();
                     await TravelTo(path);
+                    // The walk back set coords to the party's cell; OnAvatarLeaveCell hides around coords.
+                    coords = targetCoords;
                     Deselect(true);
                 }
             }

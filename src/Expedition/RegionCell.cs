@@ -50,7 +50,7 @@ namespace BeastBreaker.Expedition {
         /// </summary>
         public async Task SetVisible(bool flag) {
             canSee = flag;
-            lastVisibleObj = regionObject;
+            if (isVisible) lastVisibleObj = regionObject;
             if (flag) {
                 wasVisible = true;
             }
@@ -80,7 +80,7 @@ namespace BeastBreaker.Expedition {
             if (!isPrefab) {
                 // Re-runs visibility with the current state so listeners and OnBecomeVisible react
                 // to the new object.
-                await SetVisible(isVisible);
+                await SetVisible(canSee);
                 await onChangeObject?.Invoke();
             }
         }
