@@ -225,6 +225,7 @@ namespace BeastBreaker.Example
             companionView.cancelButton = Add<ToggleButton>(go("cancelButton", companionGroup.transform));
             companionView.choiceObjects = new[] { go("choose", companionView.transform) };
             companionView.promptObjects = new[] { prompt, companionView.cancelButton.gameObject };
+            foreach (var promptObject in companionView.promptObjects) promptObject.SetActive(false);
 
             var lose = Make<TrackingLoseController>("TrackingLose", c);
             lose.view = Make<TrackingLoseView>("TrackingLoseView", lose.transform);

@@ -124,6 +124,8 @@ namespace BeastBreaker.Example
             if (tooltips.Count > 0) sb.Append("tooltip: " + string.Join(" / ", tooltips) + "\n");
             foreach (var overlay in Object.FindObjectsOfType<DialogueOverlayController>().Where(x => x.currentLine != null))
                 sb.Append($"dialogue: {overlay.currentLine}   (confirm to go on)\n");
+            foreach (var prompt in Object.FindObjectsOfType<BeastBreaker.Shared.Tutorial.TutorialPrompt>())
+                sb.Append($"tutorial prompt: {prompt.name}\n");
             foreach (var view in Object.FindObjectsOfType<FoundClueView>())
                 sb.Append($"clue found: {view.shownText}   (confirm to go on)\n");
             foreach (var view in Object.FindObjectsOfType<InspectEquipmentController>())

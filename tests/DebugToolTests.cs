@@ -95,7 +95,7 @@ namespace BeastBreaker.Tests
             Assert.Contains("Mallow", panel.choiceButtons.Select(b => b.name));
             Choose("Jonquil");
             Assert.Equal(new[] { "Jonquil", "Alchemilla", "Poppy" }, rvc.chosenCompanions.Select(c => c.displayName));
-            Assert.Equal(new[] { "Jonquil", "Alchemilla", "Poppy" }, Shown().OrderBy(n => n != "Jonquil").ThenBy(n => n != "Alchemilla"));
+            Assert.Equal(new[] { "Alchemilla", "Jonquil", "Poppy" }, Shown().OrderBy(n => n));
             Assert.Empty(panel.choiceButtons);
         }
 

@@ -10,6 +10,7 @@ namespace BeastBreaker.Tests
     public class TutorialTests : SceneTest
     {
         RegionViewController rvc => scene.rvc;
+        string prompt => string.Join(",", Object.FindObjectsOfType<BeastBreaker.Shared.Tutorial.TutorialPrompt>().Select(p => p.name));
         Vector3Int settlement => rvc.region.GetClosestObject(Vector3Int.zero, RegionObjectType.Settlement).coords;
 
         /// <summary>Waits, then confirms every line shown until no dialogue plays; returns the lines.</summary>
@@ -51,9 +52,13 @@ namespace BeastBreaker.Tests
             Assert.Null(rvc.region.GetCell(beast.coords).regionObject);
             Assert.Equal(0, rvc.beastStatsView.GetComponent<CanvasGroup>().alpha);
             Assert.False(rvc.companions.gameObject.activeSelf);
+            Assert.Equal(1, rvc.revealDeck.count);
+            Assert.Equal(BeastBreaker.Beasts.BeastConditionType.Disabled, rvc.beastStats.strengthModifier.conditionType);
             Assert.Contains("Granny: Click a cell next to you to walk there.", Talk());
+            Assert.Equal("BerryPrompt", prompt);
             Go(2, 0, -2);
             Assert.Equal(new[] { "Granny: One! Find another one." }, Talk());
+            Assert.Equal("", prompt);
             Go(1, -2, 1);
             Assert.Equal(new[] { "Granny: Look, the beast! Stay out of its way for now." }, Talk(60));
             Assert.True(beast.gameObject.activeSelf);
@@ -61,6 +66,7 @@ namespace BeastBreaker.Tests
             Assert.Equal(1, rvc.beastStatsView.GetComponent<CanvasGroup>().alpha);
             Assert.Equal(new Vector3Int(-2, 2, 0), beast.coords);
             Assert.True(rvc.onlyAllowAdjacentRecon);
+            Assert.Equal("ReconPrompt", prompt);
             Go(0, -1, 1);
             Go(-1, 0, 1);
             Go(-1, 1, 0);
@@ -69,6 +75,7 @@ namespace BeastBreaker.Tests
             Go(0, 0, 0);
             Assert.Equal(new[] { "Granny: Not yet! Back to camp with you.", "Granny: Craft an essence. It will help you in the fight." }, Talk());
             Assert.Equal(settlement, rvc.avatarCoords);
+            Assert.Equal("CraftEssencePrompt", prompt);
             Assert.True(scene.Press("backButton"));
             Go(1, -2, 1);
             Go(0, -2, 2);
@@ -76,6 +83,7 @@ namespace BeastBreaker.Tests
             Go(2, -1, -1);
             Assert.NotNull(beast.fightBeastOverride);
             Craft("Ember Essence");
+            Assert.Equal("", prompt);
             Assert.Null(beast.fightBeastOverride);
             Assert.Equal(new[] { "Granny: You're ready. Go and fight it!" }, Talk());
             Assert.True(scene.Press("backButton"));
@@ -171,12 +179,14 @@ namespace BeastBreaker.Tests
             Go(2, 0, -2);
             Assert.Equal(new[] { "Granny: Craft a consumable first!", "Granny: Craft a consumable here." }, Talk());
             Assert.Equal(settlement, rvc.avatarCoords);
+            Assert.Equal("CraftPrompt", prompt);
             Assert.True(scene.Press("backButton"));
             Go(1, -1, 0);
             Talk();
             Go(0, -3, 3);
             Craft("Berry Bomb");
             Assert.Equal(new[] { "Granny: Good. Now go and fight it." }, Talk());
+            Assert.Equal("", prompt);
             Assert.Null(rvc.beast.fightBeastOverride);
             Assert.True(scene.Press("backButton"));
             FightToBattle();
