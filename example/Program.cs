@@ -56,7 +56,7 @@ namespace BeastBreaker.Example
                 else positional.Add(args[i]);
             }
             string biome = positional.ElementAtOrDefault(0) ?? "forest";
-            string location = positional.ElementAtOrDefault(1);
+            string location = positional.ElementAtOrDefault(1) is { Length: > 0 } l ? l : null;
             string quest = positional.ElementAtOrDefault(2);
 
             SceneTransitioner.onTransition += (scene, data) => { targetScene = scene; handedOver = data.data; };

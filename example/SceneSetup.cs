@@ -527,6 +527,9 @@ namespace BeastBreaker.Example
             if (rvc == null) return "gone";
             parts.Add(isResolving); parts.Add(hasStarted); parts.Add(rvc.endCondition);
             parts.Add(rvc.party.transform.position);
+            // Fading panels (the first tutorial fades the beast's panel in) and the dialogue lines shown.
+            foreach (var group in Object.FindObjectsOfType<CanvasGroup>()) parts.Add(group.alpha);
+            foreach (var overlay in Object.FindObjectsOfType<BeastBreaker.Dialogue.DialogueOverlayController>()) parts.Add(overlay.currentLine);
             foreach (var character in rvc.party.GetComponentsInChildren<TrackingCharacter>()) parts.Add(character.transform.position);
             if (rvc.region != null)
             {

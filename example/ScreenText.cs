@@ -116,7 +116,7 @@ namespace BeastBreaker.Example
             var poolViews = rvc.trackingCorruptionPoolsViewController.GetComponentsInChildren<TrackingCorruptionPoolView>().ToList();
             if (poolViews.Count > 0)
                 sb.Append("pools: " + string.Join(" | ", poolViews.Select(v =>
-                    $"{Label(v, "label")} [{v.Get<Image>("icon").sprite?.name}]" + (v.Get<GameObject>("absorbedObject").activeSelf ? " (absorbed)" : ""))) + "\n");
+                    $"{Label(v, "label")} [{v.Get<Image>("icon").sprite?.name}]")) + "\n");
             var tile = rvc.tileInfoView;
             var tileName = Label(tile, "nameLabel");
             if (tileName != "") sb.Append($"tile info: {tileName} - {Label(tile, "descriptionLabel")}\n");
@@ -197,7 +197,7 @@ namespace BeastBreaker.Example
             var label = b.GetComponentsInChildren<TextView>().Select(t => t.text).FirstOrDefault(x => !string.IsNullOrEmpty(x));
             // Buttons inside this one (a companion's speech bubble) are shown with it.
             var inner = b.GetComponentsInChildren<ToggleButton>().Where(x => x != b && x.gameObject.activeInHierarchy).Select(x => " +" + SceneSetup.Clean(x.gameObject.name));
-            return $"[{SceneSetup.Clean(b.gameObject.name)}{(label != null ? ": " + label : "")}{(b.isUsable ? "" : " (unusable)")}{string.Concat(inner)}]";
+            return $"[{(b.isSelected ? "*" : "")}{SceneSetup.Clean(b.gameObject.name)}{(label != null ? ": " + label : "")}{(b.isUsable ? "" : " (unusable)")}{string.Concat(inner)}]";
         }
 
         public static string All(SceneSetup scene)

@@ -37,17 +37,6 @@ namespace BeastBreaker.Example
 
         public static T Get<T>(this object target, string name) => (T)target.Get(name);
 
-        /// <summary>Reads a property (public or private) by name.</summary>
-        public static T Prop<T>(this object target, string name)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var p = t.GetProperty(name, Inst);
-                if (p != null) return (T)p.GetValue(target);
-            }
-            throw new MissingMemberException(target.GetType().Name, name);
-        }
-
         /// <summary>The fields Unity would serialize or [Cached] would fill, base classes included.</summary>
         public static IEnumerable<FieldInfo> SceneFields(Type type)
         {
@@ -68,9 +57,10 @@ namespace BeastBreaker.Example
         /// <summary>
         /// Fills what a scene file would hold for this component and, recursively, for the objects it
         /// creates: a reference to a shared scene object of the field's type if there is one, else a
-        /// component of the same type on this object or an ancestor for [Cached] and group fields,
-        /// else a new child object named after the field; serializable classes, lists and arrays
-        /// are created empty, null strings become "" (as Unity's serializer does).
+        /// view's own button ("button", "toggleButton") on the view's object, else a new child object
+        /// named after the field; serializable classes, lists and arrays are created empty, null strings
+        /// become "" (as Unity's serializer does). Fields of the engine and framework stand-ins are left
+        /// to them.
         /// </summary>
         public static void Fill(Component c, IDictionary<Type, object> shared, Func<string, Transform, GameObject> newObject)
         {
@@ -84,12 +74,9 @@ namespace BeastBreaker.Example
                 else if (ft == typeof(GameObject)) value = newObject(f.Name, c.transform);
                 else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
                 {
-                    // A view's own button sits on the view's object; a button's group is an ancestor.
-                    Component found = null;
-                    if (f.Name == "button" || f.Name == "toggleButton")
-                        found = Add(c.gameObject, ft, shared, newObject);
-                    if (IsNull(found) && f.Name == "group") found = FindInParents(c.transform, ft);
-                    value = IsNull(found) ? Add(newObject(f.Name, c.transform), ft, shared, newObject) : found;
+                    // A view's own button sits on the view's object.
+                    bool own = f.Name == "button" || f.Name == "toggleButton";
+                    value = Add(own ? c.gameObject : newObject(f.Name, c.transform), ft, shared, newObject);
                 }
                 else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
@@ -100,24 +87,9 @@ namespace BeastBreaker.Example
             }
         }
 
-        static Component FindInParents(Transform t, Type type)
-        {
-            for (var p = t; p != null; p = p.parent)
-            {
-                var found = p.gameObject.GetComponent(type);
-                if (!IsNull(found)) return found;
-            }
-            return null;
-        }
-
-        /// <summary>Adds a component (and what it requires) to an object and fills its fields.</summary>
+        /// <summary>Adds a component to an object (unless it has one) and fills its fields.</summary>
         public static Component Add(GameObject go, Type type, IDictionary<Type, object> shared, Func<string, Transform, GameObject> newObject)
         {
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && IsNull(go.GetComponent(req))) go.AddComponent(req);
-            }
             // Views with a tooltip read the ToggleButton on their own object.
             if (typeof(BeastBreaker.UI.ShowTooltipWhenSelected).IsAssignableFrom(type) && IsNull(go.GetComponent(typeof(Galnefen.ToggleButton))))
                 Add(go, typeof(Galnefen.ToggleButton), shared, newObject);
