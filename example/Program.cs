@@ -53,6 +53,7 @@ namespace BeastBreaker.Example
                 else if (args[i] == "--conditions") conditions = true;
                 else if (args[i] == "--clues" && i + 1 < args.Length) clues = args[++i];
                 else if (args[i] == "-h" || args[i] == "--help") { Console.WriteLine(Usage + "\n" + Help); return 0; }
+                else if (args[i].StartsWith("--")) { Console.WriteLine($"unknown option {args[i]}\n{Usage}"); return 1; }
                 else positional.Add(args[i]);
             }
             string biome = positional.ElementAtOrDefault(0) ?? "forest";

@@ -165,10 +165,12 @@ namespace BeastBreaker.Example
             equipmentView.closeButton = Add<ToggleButton>(go("closeButton", equipmentGroup.transform));
             equipmentMenu.uiCamera = camera;
             var stats = Make<RegionStatsView>("RegionStatsView", c);
+            stats.buttonGroup = stats.gameObject.AddComponent<ToggleButtonGroup>(); // the panel's buttons sit under its group
             stats.consumableViews = Enumerable.Range(0, 3)
                 .Select(i => Add<TrackingConsumableView>(go("consumable" + (i + 1), stats.transform))).ToArray();
 
             var traits = Make<TrackingBeastTraitsView>("BeastTraitsView", c);
+            traits.buttonGroup = traits.gameObject.AddComponent<ToggleButtonGroup>();
             traits.Set("unknownElement", Asset<BeastElement>("Unknown Element", x => x.displayName = "?"))
                 .Set("tauntTooltip", Tooltip("Taunt", "Stronger when taunted."))
                 .Set("stunTooltip", Tooltip("Stun", "Reacts to being stunned."))

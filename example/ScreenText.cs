@@ -120,6 +120,11 @@ namespace BeastBreaker.Example
             var tile = rvc.tileInfoView;
             var tileName = Label(tile, "nameLabel");
             if (tileName != "") sb.Append($"tile info: {tileName} - {Label(tile, "descriptionLabel")}\n");
+            var site = rvc.ritualLocationViewController.Get("ritualCell") as RegionCell;
+            var arrows = rvc.ritualLocationViewController.GetComponentsInChildren<RitualLocationDirectionIndicator>()
+                .Select(a => rvc.view.GetCellAtPoint(a.transform.position)).Where(c => c != null).Select(c => C(c.coords)).ToList();
+            if (site != null || arrows.Count > 0)
+                sb.Append($"ritual site: {(site == null ? "-" : C(site.coords))} (hidden until stood on){(arrows.Count > 0 ? " | arrows on " + string.Join(" ", arrows) : "")}\n");
             var tooltips = Object.FindObjectsOfType<ShowTooltipWhenSelected>().Where(x => !string.IsNullOrEmpty(x.tooltip)).Select(x => x.tooltip).ToList();
             if (tooltips.Count > 0) sb.Append("tooltip: " + string.Join(" / ", tooltips) + "\n");
             foreach (var overlay in Object.FindObjectsOfType<DialogueOverlayController>().Where(x => x.currentLine != null))

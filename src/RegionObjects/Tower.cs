@@ -30,6 +30,8 @@ namespace BeastBreaker.RegionObjects
 
         public override async Task OnAvatarExit(Region region)
         {
+            // Destruction also calls this; a tower nobody stood on revealed nothing to hide.
+            if (!isOccupied) return;
             await base.OnAvatarExit(region);
             
             SoundController.I.SetAmbienceParameter(RegionViewController.I.expeditionData.biome.ambienceTrack, Data.AmbienceParameter.IsTower, 0);

@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BeastBreaker.Data;
+using BeastBreaker.Example;
+using BeastBreaker.Expedition;
+using BeastBreaker.RegionObjects;
+using BeastBreaker.Shared.StatTracking;
+using Galnefen;
+using Galnefen.Localization;
+using UnityEngine;
+using Xunit;
+using BuffType = BeastBreaker.Expedition.RegionStats.BeastBuffType;
+
+namespace BeastBreaker.Tests
+{
+    public class MapTurnTests : SceneTest
+    {
+        RegionViewController rvc => scene.rvc;
+        Region region => scene.rvc.region;
+        static readonly Type[] beastAvoids = { typeof(SpawnSite), typeof(Settlement), typeof(Character), typeof(Clue) };
+
+        static void Run(Task t) { EngineHost.RunUntil(() => t.IsCompleted, 900); t.GetAwaiter().GetResult(); }
+        void Put(RegionObject o, Vector3Int c) => Run(region.MoveObject(o, c));
+        RegionCell Cell(Vector3Int c) => region.GetCell(c);
+        IEnumerable<RegionCell> Around(Vector3Int c) => region.GetCellsInRange(c, 1).Where(x => x.coords != c);
+        List<RegionObject> All(RegionObjectType t) => region.GetAllObjectsOfType(t);
+        int Stamps() => VoStampManager.I.history.Count;
+        string Tile() => rvc.tileInfoView.Get<TextView>("nameLabel").text;
+
+        /// <summary>Two cells next to the party and each other (free: they are next to the settlement), and the cell beyond both, emptied.</summary>
+        (Vector3Int d1, Vector3Int d2, Vector3Int far) Triple()
+        {
+            var s = rvc.avatarCoords;
+            var options = Enumerable.Range(0, 6).Select(i => (d1: s + Region.neighborDirs[i], d2: s + Region.neighborDirs[(i + 1) % 6]))
+                .Select(x => (x.d1, x.d2, far: x.d1 + x.d2 - s))
+                .Where(x => Cell(x.d1) != null && Cell(x.d2) != null && Cell(x.far) != null)
+                .OrderBy(x => Cell(x.far).regionObject == null ? 0 : 1).ThenByDescending(x => Around(x.far).Count(c => c.regionObject == null)).First();
+            if (Cell(options.far).regionObject != null) Run(region.DestroyObject(Cell(options.far).regionObject));
+            return options;
+        }
+
+        void Start(string location = "Mossy Hollow", bool conditions = false)
+        {
+            StartRegion("forest", location, unlockedConditions: conditions);
+            Assert.True(scene.hasStarted);
+        }
+
+        [Fact]
+        public void GenerationPlacesEachTypeByItsRulesAndGivesEveryPoolABuff()
+        {
+            Start();
+            var generator = SceneSetup.Load<GameObject>("prefab/generator/forest").GetComponent<DefaultRegionGenerator>();
+            foreach (var rule in generator.objects)
+                Assert.InRange(region.GetObjectCount(rule.type), rule.minCount, Math.Max(rule.minCount, rule.maxCount - 1));
+            foreach (var cell in region.allCells.Where(c => c.regionObject != null))
+                foreach (var rule in cell.regionObject.relationships)
+                    Assert.DoesNotContain(region.GetCellsInRange(cell.coords, rule.minDist - 1),
+                        c => c != cell && c.regionObject != null && c.regionObject.type == rule.otherObject);
+            var settlement = Cell(All(RegionObjectType.Settlement)[0].coords);
+            Assert.All(region.allCells.Where(c => c.regionObject == null), c => Assert.NotNull(region.GetPath(settlement, c)));
+            var pools = All(RegionObjectType.CorruptionPool).Cast<CorruptionPool>().ToList();
+            Assert.Equal(pools.Count, region.stats.beastBuffs.Length);
+            Assert.Equal(Enumerable.Range(0, pools.Count), pools.Select(p => p.crystalIndex).OrderBy(i => i));
+            Assert.All(pools, p => Assert.Same(rvc.GetBeastBuffSprite(region.stats.beastBuffs[p.crystalIndex].type), p.indicatorSpriteRenderer.sprite));
+            Assert.All(pools, p => Assert.NotNull(region.GetPath(Cell(rvc.beast.coords), Cell(p.coords), null, beastAvoids)));
+            Assert.Equal(pools.Count, region.stats.crystals.max);
+            Assert.Equal(1, region.stats.recon.max);
+            Assert.Equal(1, rvc.revealDeck.count);
+        }
+
+        [Fact]
+        public void GenerationGivesUpAfterFiftyTriesAndTheControllerRetriesWithoutABeast()
+        {
+            var beastRule = SceneSetup.Load<GameObject>("prefab/generator/forest").GetComponent<DefaultRegionGenerator>().objects.Single(o => o.type == RegionObjectType.Beast);
+            var log = new StringWriter();
+            var output = Console.Out;
+            try
+            {
+                beastRule.minCount = beastRule.maxCount = 0;
+                Console.SetOut(log);
+                StartRegion("forest", "Thornwood Edge");
+            }
+            finally { beastRule.minCount = beastRule.maxCount = 1; Console.SetOut(output); }
+            Assert.Equal(100, log.ToString().Split('\n').Count(l => l.Contains("Map generation failed. Retrying...")));
+            Assert.Contains("Could not generate region after 100 attempts", log.ToString());
+
+            var impossible = new GameObject("gen").AddComponent<DefaultRegionGenerator>();
+            impossible.gridSize = 1;
+            impossible.objects = new List<DefaultRegionGenerator.GenerateObject> { new() { type = RegionObjectType.Tower, minCount = 3, maxCount = 3 } };
+            var task = impossible.Generate(7);
+            EngineHost.RunUntil(() => task.IsCompleted);
+            Assert.Equal("RegionGenerationException", task.Exception.InnerException.GetType().Name);
+            Assert.Contains("after 50 attempts", task.Exception.InnerException.Message);
+        }
+
+        [Fact]
+        public void AClickWalksThePartyAndMovesTheFog()
+        {
+            StartRegion("forest", "Old Root Clearing", companions: new[] { "granny", "alchemilla" });
+            while (rvc.dialogueController.isPlayingDialogue) scene.Confirm();
+            var from = rvc.avatarCoords;
+            var to = region.GetCellsInRange(from, 2).Select(c => c.coords)
+                .First(c => region.GetDistance(c, from) == 2 && Cell(c).regionObject == null && region.GetDistance(c, rvc.beast.coords) > 1);
+            var characters = rvc.party.GetComponentsInChildren<TrackingCharacter>().ToList();
+            Assert.Equal(3, characters.Count);
+            var starts = characters.Select(c => c.transform.position).ToList();
+            scene.Click(to, settle: false);
+            EngineHost.Step(2);
+            Assert.NotEqual(starts[0], characters[0].transform.position);
+            Assert.Equal(starts[2], characters[2].transform.position);
+            scene.Settle();
+
+            Assert.Equal(to, rvc.avatarCoords);
+            var view = rvc.view.GetViewForCell(Cell(to)).transform;
+            Assert.True(Vector3.Distance(view.TransformPoint(rvc.party.defaultFormation.skipperPoint), characters[0].transform.position) < 0.01f);
+            Assert.True(Vector3.Distance(view.TransformPoint(rvc.party.defaultFormation.partyPoints[1]), characters[2].transform.position) < 0.01f);
+            foreach (var cell in region.GetCellsInRange(from, 1).Where(c => region.GetDistance(c.coords, to) > 1 && c.coords != from))
+            {
+                Assert.False(cell.isVisible);
+                Assert.True(cell.wasVisible);
+                Assert.Equal(0.6f, rvc.view.GetViewForCell(cell).fogOfWar.color.a, 3);
+            }
+            Assert.All(region.GetCellsInRange(to, 1), c => Assert.True(c.isVisible));
+            Assert.All(region.GetCellsInRange(to, 1), c => Assert.False(rvc.view.GetViewForCell(c).fogOfWar.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void ClicksThatDoNotMoveThePartyAndHoverInfo()
+        {
+            Start();
+            var s = rvc.avatarCoords;
+            var beast = rvc.beast.coords;
+            int turns = region.stats.turns;
+            scene.Click(s);
+            Assert.True(rvc.recipesViewController.gameObject.activeInHierarchy && scene.Press("backButton"));
+
+            var obstacle = (Obstacle)All(RegionObjectType.Obstacle)[0];
+            scene.Click(obstacle.coords);
+            Assert.Equal("one-shot " + obstacle.blockMoveSound, SoundController.I.history.Last());
+
+            var asked = new List<Vector3Int>();
+            rvc.preMoveValidation = (r, c) => { asked.Add(c); return false; };
+            var next = Around(s).First().coords;
+            scene.Click(next);
+            Assert.Equal(new[] { next }, asked);
+            Assert.Equal((s, beast, turns), (rvc.avatarCoords, rvc.beast.coords, (int)region.stats.turns));
+
+            scene.Hover(region.allCells.First(c => !c.wasVisible && c.regionObject != null && !c.regionObject.alwaysVisible).coords);
+            Assert.Equal("Unknown", Tile());
+            scene.Hover(Around(s).Last().coords);
+            Assert.Equal("Empty", Tile());
+            scene.Hover(s);
+            Assert.Equal("Camp", Tile());
+        }
+
+        [Fact]
+        public void TheBeastStepsTowardTheNearestPoolAndLeavesTracks()
+        {
+            Start();
+            var start = rvc.beast.coords;
+            var pool = region.GetClosestObject(start, RegionObjectType.CorruptionPool, RegionObjectType.Lure);
+            var next = region.GetPath(Cell(start), Cell(pool.coords), null, beastAvoids)[1].coords;
+            var to = Around(rvc.avatarCoords).First(c => c.regionObject == null && c.coords != next).coords;
+            scene.Click(to);
+            Assert.Equal(next, rvc.beast.coords);
+            Assert.Equal(RegionObjectType.Tracks, Cell(start).regionObject.type);
+        }
+
+        [Theory]
+        [InlineData(BuffType.Strength)]
+        [InlineData(BuffType.Defense)]
+        [InlineData(BuffType.Level)]
+        [InlineData(BuffType.Aggro)]
+        [InlineData(BuffType.Speed)]
+        public void EatingAPoolGainsACrystalAndAppliesItsBuff(BuffType type)
+        {
+            Start();
+            var (pool, near) = All(RegionObjectType.CorruptionPool).Cast<CorruptionPool>().SelectMany(p => Around(p.coords).Select(c => (p, c)))
+                .First(x => x.c.regionObject == null && region.GetCellsInRange(x.c.coords, 1).Count(y => y.regionObject is CorruptionPool) == 1);
+            Put(rvc.beast, near.coords);
+            var buff = region.stats.beastBuffs[pool.crystalIndex];
+            buff.type = type;
+            var b = rvc.beastStats;
+            int[] Stats() => new[] { b.strength, b.defense, b.level, rvc.beast.speed, b.aggro };
+            var before = Stats();
+            scene.Click(Around(rvc.avatarCoords).First(c => c.regionObject == null).coords, settle: false);
+            Assert.True(EngineHost.RunUntil(() => region.stats.crystals == 1));
+            Assert.True(WorldCamera.I.shaker.isShaking);
+            scene.Settle();
+
+            Assert.Equal(pool.coords, rvc.beast.coords);
+            Assert.Equal(2, region.GetObjectCount(RegionObjectType.CorruptionPool));
+            Assert.Contains("one-shot " + rvc.beast.consumePool1, SoundController.I.history);
+            var delta = Stats().Zip(before, (a, c) => a - c).ToArray();
+            Assert.Equal(new[] { BuffType.Strength, BuffType.Defense, BuffType.Level, BuffType.Speed, BuffType.Aggro }
+                .Select(t => t != type ? 0 : t == BuffType.Aggro ? -1 : t == BuffType.Speed ? 1 : 3), delta);
+            Assert.True(buff.wasActivated);
+            var poolView = rvc.trackingCorruptionPoolsViewController.GetComponentsInChildren<TrackingCorruptionPoolView>()[pool.crystalIndex];
+            Assert.True(poolView.Get<GameObject>("absorbedObject").activeSelf);
+        }
+
+        [Theory]
+        [InlineData(1, false, 1)]
+        [InlineData(2, false, 2)]
+        [InlineData(2, true, 0)]
+        public void SpeedGivesStepsAndAFrozenBeastStays(int speed, bool frozen, int steps)
+        {
+            Start("Thornwood Edge");
+            var start = rvc.beast.coords;
+            var pool = region.GetClosestObject(start, RegionObjectType.CorruptionPool);
+            var first = region.GetPath(Cell(start), Cell(pool.coords), null, beastAvoids)[1].coords;
+            var second = region.GetPath(Cell(first), Cell(pool.coords), null, beastAvoids)[1].coords;
+            rvc.beast.speed = speed;
+            rvc.beast.isFrozen = frozen;
+            scene.Click(Around(rvc.avatarCoords).First(c => c.regionObject == null && c.coords != first && c.coords != second).coords);
+            Assert.Equal(new[] { start, first, second }[steps], rvc.beast.coords);
+        }
+
+        [Fact]
+        public void WithNoPoolsLeftTheBeastDestroysTheSettlement()
+        {
+            Start();
+            foreach (var pool in All(RegionObjectType.CorruptionPool)) Run(region.DestroyObject(pool));
+            var (_, d2, far) = Triple();
+            Put(rvc.beast, d2);
+            var settlement = rvc.avatarCoords;
+            scene.Click(far);
+            Assert.Equal(settlement, rvc.beast.coords);
+            Assert.Equal(RegionEndCondition.SettlementDestroyed, rvc.endCondition);
+            Assert.True(rvc.gameOverView.view.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheBeastReachingThePartyPromptsTheEncounter()
+        {
+            Start();
+            var (d1, d2, far) = Triple();
+            foreach (var pool in All(RegionObjectType.CorruptionPool)) Run(region.DestroyObject(pool));
+            region.SpawnObject(rvc.objectPrefabs[RegionObjectType.Lure], d1);
+            Put(rvc.beast, far);
+            scene.Click(d1);
+            Assert.Equal(d1, rvc.beast.coords);
+            Assert.True(rvc.choice.view.gameObject.activeInHierarchy);
+            Assert.Contains(scene.ActiveButtons(), x => x.name == "sneakButton");
+            Assert.Equal(RegionStats.AttackType.AttackRough, region.stats.attackType);
+        }
+
+        [Fact]
+        public void ReconNextToTheBeastRevealsTraitsAndDiscoversAbsorbedBuffs()
+        {
+            Start(conditions: true);
+            var (d1, d2, far) = Triple();
+            rvc.beast.isFrozen = true;
+            Put(rvc.beast, far);
+            var buff = region.stats.beastBuffs[0];
+            buff.wasActivated = true;
+            buff.wasDiscovered = false;
+            var revealed = new List<RegionViewController.RevealDetail>();
+            rvc.onBeastTraitRevealed += d => revealed.Add(d);
+            int stamps = Stamps();
+            foreach (var c in new[] { d1, d2, d1, d2 }) scene.Click(c);
+
+            Assert.Equal(3, (int)region.stats.recon);
+            Assert.Equal(new[] { "Element", "Strength", "Weakness" }, revealed.Select(r => r.ToString()).OrderBy(x => x));
+            Assert.Equal(new[] { "Learned Element!", "Learned Strength!", "Learned Weakness!" }, VoStampManager.I.history.Skip(stamps).OrderBy(x => x));
+            Assert.Equal(0, rvc.revealDeck.count);
+            Assert.True(buff.wasDiscovered);
+            Assert.Equal(rvc.beastStats.level.ToString(), rvc.beastStatsView.Get<BeastBreaker.Resources.ResourceView>("lvlView").text);
+            Assert.All(new[] { "strengthView", "weaknessView" }, v => Assert.True(rvc.beastStatsView.Get(v).Get<bool>("isRevealed")));
+        }
+
+        [Theory]
+        [InlineData(true, 0)]
+        [InlineData(false, 1)]
+        public void ReconOnTheBeastsOwnTile(bool onlyAdjacent, int recon)
+        {
+            Start();
+            var (d1, _, _) = Triple();
+            rvc.beast.isFrozen = true;
+            rvc.onlyAllowAdjacentRecon = onlyAdjacent;
+            Put(rvc.beast, d1);
+            scene.Click(d1);
+            Assert.Equal(d1, rvc.avatarCoords);
+            Assert.Equal(recon, (int)region.stats.recon);
+        }
+
+        [Fact]
+        public void TheStatTrackerCountsAndHandsItsStatsToTheBattle()
+        {
+            Start();
+            var (d1, d2, far) = Triple();
+            region.SpawnObject(rvc.objectPrefabs[RegionObjectType.Material2], d1);
+            Put(rvc.beast, far);
+            var poolCell = Around(far).First(c => c.regionObject == null && c.coords != d1 && c.coords != d2);
+            Put(All(RegionObjectType.CorruptionPool)[0], poolCell.coords);
+            scene.Click(d1);
+            Assert.Equal(1, (int)region.stats.crystals);
+            scene.Click(rvc.beast.coords);
+            Assert.True(scene.Press("sneakButton"));
+
+            var (id, data) = transitions.Single();
+            Assert.Equal(SceneID.Battle, id);
+            var stats = data.GetData<TrackingData>().stats.ToDictionary(s => s.id, s => s.value);
+            Assert.Equal(2, stats[StatId.MaterialsTaken]);
+            Assert.Equal(1, stats[StatId.BeastsSlain]);
+            Assert.Equal(2, stats[StatId.CrystalsUsed]);
+            Assert.Equal(0, stats[StatId.ExperiencesDeclined]);
+        }
+    }
+}
