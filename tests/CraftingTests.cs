@@ -69,7 +69,7 @@ namespace BeastBreaker.Tests
         [Fact]
         public void CraftingPaysFillsTheTwoSlotsInTurnReplacesTheEssenceAndRefreshesThePanel()
         {
-            Begin(companions: new[] { "mallow" });
+            Begin(companions: new[] { "granny", "mallow" });
             OpenShop(20);
             var items = new[] { "Berry Bomb", "Smoke Pouch", "Ember Essence", "Frost Essence" };
             Craft(items[0]);

@@ -27,10 +27,9 @@ namespace BeastBreaker.Tests
         RegionCell Cell(Vector3Int c) => region.GetCell(c);
         IEnumerable<RegionCell> Around(Vector3Int c) => region.GetCellsInRange(c, 1).Where(x => x.coords != c);
         List<RegionObject> All(RegionObjectType t) => region.GetAllObjectsOfType(t);
-        int Stamps() => VoStampManager.I.history.Count;
         string Tile() => rvc.tileInfoView.Get<TextView>("nameLabel").text;
 
-        /// <summary>Two cells next to the party and each other (free: they are next to the settlement), and the cell beyond both, emptied.</summary>
+        // Two cells next to the settlement and each other, and the cell beyond both (emptied).
         (Vector3Int d1, Vector3Int d2, Vector3Int far) Triple()
         {
             var s = rvc.avatarCoords;
@@ -75,8 +74,7 @@ namespace BeastBreaker.Tests
         public void GenerationGivesUpAfterFiftyTriesAndTheControllerRetriesWithoutABeast()
         {
             var beastRule = SceneSetup.Load<GameObject>("prefab/generator/forest").GetComponent<DefaultRegionGenerator>().objects.Single(o => o.type == RegionObjectType.Beast);
-            var log = new StringWriter();
-            var output = Console.Out;
+            var (log, output) = (new StringWriter(), Console.Out);
             try
             {
                 beastRule.minCount = beastRule.maxCount = 0;
@@ -131,9 +129,7 @@ namespace BeastBreaker.Tests
         public void ClicksThatDoNotMoveThePartyAndHoverInfo()
         {
             Start();
-            var s = rvc.avatarCoords;
-            var beast = rvc.beast.coords;
-            int turns = region.stats.turns;
+            var (s, beast, turns) = (rvc.avatarCoords, rvc.beast.coords, (int)region.stats.turns);
             scene.Click(s);
             Assert.True(rvc.recipesViewController.gameObject.activeInHierarchy && scene.Press("backButton"));
 
@@ -260,7 +256,7 @@ namespace BeastBreaker.Tests
             buff.wasDiscovered = false;
             var revealed = new List<RegionViewController.RevealDetail>();
             rvc.onBeastTraitRevealed += d => revealed.Add(d);
-            int stamps = Stamps();
+            int stamps = VoStampManager.I.history.Count;
             foreach (var c in new[] { d1, d2, d1, d2 }) scene.Click(c);
 
             Assert.Equal(3, (int)region.stats.recon);
@@ -308,6 +304,56 @@ namespace BeastBreaker.Tests
             Assert.Equal(1, stats[StatId.BeastsSlain]);
             Assert.Equal(2, stats[StatId.CrystalsUsed]);
             Assert.Equal(0, stats[StatId.ExperiencesDeclined]);
+        }
+
+        [Theory]
+        [InlineData(RegionObjectType.Settlement, false, false, 3)]
+        [InlineData(RegionObjectType.Obstacle, false, false, 4)]
+        [InlineData(RegionObjectType.Settlement, true, false, 4)]
+        [InlineData(RegionObjectType.Obstacle, false, true, 0)]
+        public void PathsGoAroundBlockersAndAvoidedTypes(RegionObjectType middle, bool avoid, bool walled, int length)
+        {
+            Start();
+            var r = new Region(1);
+            Run(r.SpawnAllObjects());
+            r.SpawnObject(rvc.objectPrefabs[middle], Vector3Int.zero);
+            if (walled) foreach (var c in new Vector3Int[] { new(1, 0, -1), new(-1, 1, 0) }) r.SpawnObject(rvc.objectPrefabs[RegionObjectType.Obstacle2], c);
+            var path = r.GetPath(r.GetCell(new(0, -1, 1)), r.GetCell(new(0, 1, -1)), null, avoid ? new[] { typeof(Settlement) } : new Type[0]);
+            Assert.Equal(length, path?.Count ?? 0);
+            Assert.True(path == null || path.Zip(path.Skip(1), (a, b) => r.GetDistance(a.coords, b.coords)).All(d => d == 1));
+        }
+
+        [Fact]
+        public void RangeAndDistanceOnTheHexGrid()
+        {
+            var r = new Region(2);
+            Assert.Equal(19, r.allCells.Count);
+            Assert.Equal(2, r.GetDistance(new(2, -1, -1), Vector3Int.zero));
+            Assert.Equal(4, r.GetDistance(new(2, -2, 0), new(-2, 1, 1)));
+            Assert.Equal(7, r.GetCellsInRange(Vector3Int.zero, 1).Count);
+            Assert.Equal(4, r.GetCellsInRange(new(2, -2, 0), 1).Count);
+            Assert.Equal(19, r.GetCellsInRange(Vector3Int.zero, 3).Count);
+            Assert.Equal(3, r.GetCell(new(2, -2, 0)).neighbors.Count);
+            Assert.False(r.IsValidCoords(new(1, 1, 1)));
+            Assert.False(r.IsValidCoords(new(3, -3, 0)));
+            Assert.Null(r.GetCell(new(3, -3, 0)));
+        }
+
+        [Theory]
+        [InlineData(2, false, false)]
+        [InlineData(3, false, true)]
+        [InlineData(3, true, false)]
+        public void IsValidCellKeepsTheBeastAwayFromTheSettlement(int distance, bool occupied, bool valid)
+        {
+            Start();
+            var beast = rvc.objectPrefabs[RegionObjectType.Beast];
+            Assert.Contains(beast.relationships, x => x.minDist == 3 && x.otherObject == RegionObjectType.Settlement);
+            var r = new Region(3);
+            Run(r.SpawnAllObjects());
+            r.SpawnObject(rvc.objectPrefabs[RegionObjectType.Settlement], Vector3Int.zero);
+            var cell = r.GetCell(new(distance, -distance, 0));
+            if (occupied) r.SpawnObject(rvc.objectPrefabs[RegionObjectType.Material1], cell.coords);
+            Assert.Equal(valid, beast.IsValidCell(cell, r));
         }
     }
 }

@@ -3,30 +3,36 @@ using System.IO;
 using System.Linq;
 using BeastBreaker.Example;
 using BeastBreaker.Expedition;
-using UnityEngine;
 using Xunit;
 
 namespace BeastBreaker.Tests
 {
     public class RegionStartTests : SceneTest
     {
+        static string Capture(string input, Action run)
+        {
+            var (oldIn, oldOut, text) = (Console.In, Console.Out, new StringWriter());
+            try { Console.SetIn(new StringReader(input)); Console.SetOut(text); run(); }
+            finally { Console.SetIn(oldIn); Console.SetOut(oldOut); }
+            return text.ToString();
+        }
+
         [Fact]
         public void OnReceivedDataGeneratesTheRegionWithThePartyOnTheSettlement()
         {
-            var rvc = StartRegion("forest", "Mossy Hollow").rvc;
+            var log = Capture("", () => StartRegion("forest", "Mossy Hollow"));
+            var rvc = scene.rvc;
             var region = rvc.region;
-            Assert.NotNull(region);
-            Assert.Equal(4, region.size);
+            Assert.Contains("Succeeded in generating region after 0 attempts", log);
             Assert.Equal(61, region.allCells.Count);
-            var settlement = region.GetAllObjectsOfType(RegionObjectType.Settlement).Single();
-            Assert.Equal(settlement.coords, rvc.avatarCoords);
+            Assert.Equal(region.GetAllObjectsOfType(RegionObjectType.Settlement).Single().coords, rvc.avatarCoords);
             Assert.True(rvc.isOnSettlement);
             Assert.Same(region.GetAllObjectsOfType(RegionObjectType.Beast).Single(), rvc.beast);
             foreach (var cell in region.allCells)
             {
                 bool near = region.GetDistance(cell.coords, rvc.avatarCoords) <= 1;
-                Assert.True((near || cell.regionObject != null && cell.regionObject.alwaysVisible) == cell.isVisible, $"{cell.coords} {cell.regionObject?.type} canSee {cell.canSee} always {cell.alwaysVisible} party {rvc.avatarCoords}");
-                Assert.True(near == cell.wasVisible, $"{cell.coords} {cell.regionObject?.type} party {rvc.avatarCoords}");
+                Assert.Equal(near || cell.regionObject != null && cell.regionObject.alwaysVisible, cell.isVisible);
+                Assert.Equal(near, cell.wasVisible);
                 Assert.NotNull(rvc.view.GetViewForCell(cell));
             }
             Assert.Equal(rvc.view.CoordsToWorld(rvc.avatarCoords), rvc.party.transform.localPosition);
@@ -35,16 +41,9 @@ namespace BeastBreaker.Tests
         [Fact]
         public void WrongCommandsAreAnsweredWithAMessage()
         {
-            var input = Console.In; var output = Console.Out;
-            var text = new StringWriter();
-            try
-            {
-                Console.SetIn(new StringReader("press nosuch\nclick 9 0 -9\nclick 1 2 3\nfly\nquit\n"));
-                Console.SetOut(text);
-                Assert.Equal(0, Program.Main(new[] { "forest", "Mossy Hollow" }));
-            }
-            finally { Console.SetIn(input); Console.SetOut(output); }
-            var screen = text.ToString();
+            int exit = -1;
+            var screen = Capture("press nosuch\nclick 9 0 -9\nclick 1 2 3\nfly\nquit\n", () => exit = Program.Main(new[] { "forest", "Mossy Hollow" }));
+            Assert.Equal(0, exit);
             Assert.Contains("no visible button \"nosuch\"", screen);
             Assert.Contains("(9,0,-9) is off the map (size 4)", screen);
             Assert.Contains("not a cube coordinate", screen);
