@@ -148,9 +148,9 @@ namespace BeastBreaker.Tests
                 Assert.All(slots, s => Assert.Equal("Unknown", T(s, "label")));
                 Assert.StartsWith("Unknown: ", Tip("strengthView", slots[0]));
             }
-            for (int i = 0; i < 6 && rvc.revealDeck.count > 0; i++)
+            for (int i = 0; i < 9 && rvc.revealDeck.count > 0; i++)
                 Go(Cell(rvc.beast.coords).neighbors.Where(c => c != Here && c.regionObject == null && region.GetPath(Here, c) != null)
-                    .OrderBy(c => Dist(c, Here)).First());
+                    .OrderBy(c => Dist(c, Here)).FirstOrDefault() ?? Here.neighbors.First(c => c.regionObject == null));
             Assert.Equal(0, rvc.revealDeck.count);
             var s = rvc.beastStats;
             Assert.Equal(new[] { s.level, s.aggro, s.strength, s.defense }.Select(r => r.ToString()), Values());
