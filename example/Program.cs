@@ -12,7 +12,7 @@ namespace BeastBreaker.Example
     public static class Program
     {
         const string Usage =
-            "usage: dotnet run --project example -- [biome] [location] [quest] [--beast KEY] [--companions K1,K2,..] [--conditions]\n" +
+            "usage: dotnet run --project example -- [biome] [location] [quest] [--beast KEY] [--companions K1,K2,K3] [--conditions]\n" +
             "                                      [--clues QUEST] [--test-setup]\n" +
             "  biome, quest, beast and companions are content keys (src/Content; \"forest\" = \"biome/forest\"); location is a\n" +
             "  location name (the map seed). Defaults: forest, its first location, no quest, companions granny,alchemilla,poppy.\n" +
@@ -56,6 +56,8 @@ namespace BeastBreaker.Example
                 else if (args[i].StartsWith("--")) { Console.WriteLine($"unknown option {args[i]}\n{Usage}"); return 1; }
                 else positional.Add(args[i]);
             }
+            // The party's formation has places for three companions.
+            if (companions.Length > 3) { Console.WriteLine($"--companions takes at most three keys\n{Usage}"); return 1; }
             string biome = positional.ElementAtOrDefault(0) ?? "forest";
             string location = positional.ElementAtOrDefault(1) is { Length: > 0 } l ? l : null;
             string quest = positional.ElementAtOrDefault(2);
@@ -65,7 +67,7 @@ namespace BeastBreaker.Example
             SceneSetup scene;
             try
             {
-                scene = SceneSetup.Build(testSetup ? new TestSetupKeys { biome = biome, beast = beast ?? SceneSetup.defaultBeastKey, location = location, companions = companions, armor = "leather", weapons = new[] { "sword", "bow" } } : null);
+                scene = SceneSetup.Build(testSetup ? new TestSetupKeys { biome = biome, beast = beast ?? SceneSetup.defaultBeastKey, location = location, companions = companions, conditions = conditions, armor = "leather", weapons = new[] { "sword", "bow" } } : null);
                 scene.SetUpAvatar(testSetup ? null : companions, testSetup ? null : new[] { "sword", "bow" }, testSetup ? null : "leather", conditions, clues, biome);
                 if (!testSetup) scene.StartRegion(biome, location, quest, beast);
                 else scene.Settle();

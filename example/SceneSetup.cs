@@ -314,7 +314,8 @@ namespace BeastBreaker.Example
                     .Set("weapons", testKeys.weapons.Select(k => Load<Weapon>(Key("weapon", k))).ToArray())
                     .Set("beastIdentity", Load<BeastIdentity>(Key("beast", testKeys.beast)))
                     .Set("biomeData", Load<BiomeData>(Key("biome", testKeys.biome)))
-                    .Set("overrideSeed", testKeys.location ?? "");
+                    .Set("overrideSeed", testKeys.location ?? "")
+                    .Set("forceBeastConditions", testKeys.conditions);
             }
 
             // Everything else the views name: a child per missing reference, as in the scene file.
@@ -548,5 +549,6 @@ namespace BeastBreaker.Example
     {
         public string biome, beast, armor, location;
         public string[] companions = new string[0], weapons = new string[0];
+        public bool conditions;
     }
 }

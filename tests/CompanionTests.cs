@@ -232,9 +232,10 @@ namespace BeastBreaker.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void DandyBringsTheSettlementShopForOneFreeCraft(bool remote)
+        public void DandyBringsTheSettlementShopWhereCraftingCostsMaterials(bool remote)
         {
             Begin("dandy");
+            rvc.stats.materials.SetAmount(5);
             var settlement = Here;
             var retinue = Comp<Dandy>().retinue.transform;
             var start = retinue.position;
@@ -244,9 +245,10 @@ namespace BeastBreaker.Tests
             Assert.Equal(remote ? rvc.view.GetViewForCell(Here).transform.position : start, retinue.position);
             Assert.True(scene.Select("Root Tonic"));
             Assert.True(scene.Press("craftButton"));
-            Assert.False(rvc.recipesViewController.gameObject.activeInHierarchy);
-            Assert.Equal(0, (int)rvc.stats.materials);
+            Assert.Equal(3, (int)rvc.stats.materials);
             Assert.Equal("Root Tonic", rvc.stats.consumables[0].displayName);
+            Assert.True(scene.Press("backButton"));
+            Assert.False(rvc.recipesViewController.gameObject.activeInHierarchy);
             Assert.Equal(remote ? rvc.view.GetViewForCell(settlement).transform.position : start, retinue.position);
             AssertUsed(Comp<Dandy>());
         }

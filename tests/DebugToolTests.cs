@@ -5,6 +5,7 @@ using BeastBreaker.Data;
 using BeastBreaker.DebugTools;
 using BeastBreaker.Example;
 using BeastBreaker.Expedition;
+using BeastBreaker.Expedition.Companions;
 using BeastBreaker.Save;
 using Galnefen;
 using UnityEngine;
@@ -97,6 +98,17 @@ namespace BeastBreaker.Tests
             Assert.Equal(new[] { "Jonquil", "Alchemilla", "Poppy" }, rvc.chosenCompanions.Select(c => c.displayName));
             Assert.Equal(new[] { "Alchemilla", "Jonquil", "Poppy" }, Shown().OrderBy(n => n));
             Assert.Empty(panel.choiceButtons);
+            Assert.Empty(Object.FindObjectsOfType<Granny>());
+            var region = rvc.region;
+            var here = region.GetCell(rvc.avatarCoords);
+            var cell = region.allCells.First(c => region.GetDistance(c.coords, here.coords) == 3 && !c.isVisible &&
+                c.regionObject == null && region.GetPath(here, c) != null);
+            scene.Press("Jonquil");
+            scene.Click(cell.coords);
+            Talk();
+            Assert.All(cell.neighbors.Append(cell), c => Assert.True(c.isVisible));
+            Assert.True(rvc.chosenCompanions[0].wasUsed);
+            Assert.Equal(here.coords, rvc.avatarCoords);
         }
 
         [Fact]
@@ -131,12 +143,12 @@ namespace BeastBreaker.Tests
         }
 
         [Theory]
-        [InlineData("Thornwood Edge")]
-        [InlineData(null)]
-        public void TestSetupStartsAPresetRegionWithoutAutosave(string location)
+        [InlineData("Thornwood Edge", false)]
+        [InlineData(null, true)]
+        public void TestSetupStartsAPresetRegionWithoutAutosave(string location, bool conditions)
         {
             StartRegion(testSetup: new TestSetupKeys { biome = "forest", beast = "mossback", armor = "leather", location = location,
-                companions = new[] { "poppy" }, weapons = new[] { "sword", "bow" } });
+                companions = new[] { "poppy" }, weapons = new[] { "sword", "bow" }, conditions = conditions });
             var avatar = GlobalGameData.I.avatarData;
             Assert.True(scene.PressGui("Test Setup"));
             Talk();
@@ -146,6 +158,8 @@ namespace BeastBreaker.Tests
             Assert.Equal(new[] { "Poppy" }, avatar.selectedCompanions.Select(c => c.displayName));
             Assert.Equal(new[] { "Sword", "Bow" }, avatar.equipment.equippedWeapons.Select(w => w.name));
             Assert.Equal("Leather", avatar.equipment.armor.name);
+            Assert.Equal(conditions, avatar.unlockedConditions);
+            Assert.Equal(conditions ? 3 : 1, rvc.stats.recon.max);
             Assert.Contains(rvc.expeditionData.biome, avatar.currentBiomes);
             Assert.Same(rvc.expeditionData, GlobalGameData.I.selectedExpedition);
             if (location != null) Assert.Equal(location, rvc.expeditionData.locationName);

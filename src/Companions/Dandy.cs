@@ -33,8 +33,8 @@ namespace BeastBreaker.Companions
                     var path = region.GetPath(settlementCell, dandyCell);
                     await retinue.MoveTo(path);
 
-                    // Everything is free for one craft (the only caller of the shop's free mode).
-                    await settlement.ShowBaseShop(true);
+                    // False is passed on to ShowBaseShop as its argument.
+                    await settlement.ShowBaseShop(false);
 
                     path.Reverse();
                     await retinue.MoveTo(path);
@@ -42,7 +42,7 @@ namespace BeastBreaker.Companions
                 }
                 else
                 {
-                    await settlement.ShowBaseShop(true);
+                    await settlement.ShowBaseShop(false);
                 }
 
                 Deselect(true);

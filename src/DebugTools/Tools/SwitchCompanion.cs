@@ -39,8 +39,15 @@ namespace BeastBreaker.DebugTools.Tools
             {
                 // The prefab is loaded into the Region asset group, so it belongs to this region's
                 // loaded assets.
-                GameObject companionPrefab = await AssetManager.I.Load<GameObject>(companions[newChoice].trackingPrefab, AssetGroup.Region, $"tracking prefab for companion \"{companions[newChoice].name}\"");
-                RegionViewController.I.chosenCompanions[choice] = companionPrefab.GetComponent<Companion>();
+                Companion companion = await AssetManager.I.Instantiate<Companion>(companions[newChoice].trackingPrefab, AssetGroup.Region, $"tracking prefab for companion \"{companions[newChoice].name}\"");
+                await Await.Until(() => companion.character != null);
+                Companion old = RegionViewController.I.chosenCompanions[choice];
+                RegionViewController.I.party.RemoveCharacter(old.character);
+                RegionViewController.I.party.AddCharacter(companion.character);
+                RegionViewController.I.ReformateParty();
+                Object.Destroy(old.character.gameObject);
+                Object.Destroy(old.gameObject);
+                RegionViewController.I.chosenCompanions[choice] = companion;
                 // The whole list is pushed again so the companion view rebuilds with the new slot.
                 RegionViewController.I.companions.SetCompanions(RegionViewController.I.chosenCompanions);
             });
