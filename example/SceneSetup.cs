@@ -152,7 +152,8 @@ namespace BeastBreaker.Example
             view.stampInfo = new StampInfo();
 
             var equipmentMenu = Make<TrackingEquipmentMenuController>("EquipmentMenu", c);
-            equipmentMenu.inspectPrefab = Prefab<BeastBreaker.UI.InspectEquipmentController>("InspectEquipment");
+            var inspect = equipmentMenu.inspectPrefab = Prefab<BeastBreaker.UI.InspectEquipmentController>("InspectEquipment");
+            inspect.Get<ToggleButton>("closeButton").transform.SetParent(inspect.Get<ToggleButtonGroup>("buttonGroup").transform, false);
             var equipmentView = equipmentMenu.view = Make<TrackingEquipmentMenuView>("EquipmentMenuView", equipmentMenu.transform);
             var equipmentGroup = equipmentView.buttonGroup = Make<ToggleButtonGroup>("equipmentButtons", equipmentView.transform, false);
             equipmentView.equipGrid = Add<EquipGridView>(go("equipGrid", equipmentGroup.transform));
@@ -253,8 +254,8 @@ namespace BeastBreaker.Example
                 pool.prefab = recipePrefab;
                 recipes.Set(poolName, pool);
             }
-            recipes.Set("craftButton", Add<ToggleButton>(go("craftButton", recipeGroup.transform)))
-                .Set("backButton", Add<ToggleButton>(go("backButton", recipeGroup.transform)))
+            recipes.Set("craftButton", Add<ToggleButton>(go("craftButton", recipes.transform)))
+                .Set("backButton", Add<ToggleButton>(go("backButton", recipes.transform)))
                 .Set("disableGroups", new[] { stats.gameObject.AddComponent<CanvasGroup>(), traits.gameObject.AddComponent<CanvasGroup>() });
 
             var menu = Make<TrackingMenuController>("TrackingMenu", c);

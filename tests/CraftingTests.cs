@@ -89,17 +89,35 @@ namespace BeastBreaker.Tests
         [InlineData("back")]
         [InlineData("cancel")]
         [InlineData("background")]
-        public void BackCancelOrTheBackgroundClosesTheShopAndTheReopenedShopCraftsOnce(string how)
+        public void BackCancelOrTheBackgroundClosesTheShopAndTheReopenedShopCraftsItsFirstRecipeOnConfirm(string how)
         {
             Begin();
             OpenShop(10);
+            Assert.True(scene.Select("Ember Essence"));
             if (how == "back") Assert.True(scene.Press("backButton"));
             else if (how == "cancel") scene.Cancel();
             else { Menu.Get<Button>("backgroundButton").onClick.Invoke(); scene.Settle(); }
             Assert.False(Open || scene.isResolving);
             OpenShop(10);
-            Craft("Root Tonic");
-            Assert.Equal(10 - Price("Root Tonic"), (int)rvc.stats.materials);
+            Assert.Equal("Ember Essence", Menu.Get<Component>("detailsView").Get<TextView>("nameText").text);
+            scene.Confirm();
+            Assert.Equal(10 - Price("Ember Essence"), (int)rvc.stats.materials);
+        }
+
+        [Fact]
+        public void TheConfirmThatMovesTheCraftedLineOnCraftsNothingAndTheNextCraftsOnce()
+        {
+            Begin(companions: new[] { "granny", "mallow" });
+            OpenShop(20);
+            Craft("Ember Essence");
+            int left = 20 - Price("Ember Essence");
+            Assert.True(rvc.dialogueController.isPlayingDialogue);
+            for (int i = 0; i < 10 && rvc.dialogueController.isPlayingDialogue; i++) scene.Confirm();
+            Assert.False(rvc.dialogueController.isPlayingDialogue);
+            Assert.Equal(left, (int)rvc.stats.materials);
+            scene.Confirm();
+            Assert.Equal(left - Price("Ember Essence"), (int)rvc.stats.materials);
+            Assert.False(rvc.dialogueController.isPlayingDialogue);
         }
     }
 }

@@ -47,7 +47,6 @@ namespace BeastBreaker.Tests
         {
             StartRegion("tutorial2", "Tutorial Ridge", companions: new[] { "granny", "poppy" });
             Assert.Equal("Granny: The forest is quiet today. Too quiet.", line);
-            Assert.Equal(DialogueBackground.Space, overlays.Single().background);
             var start = rvc.avatarCoords;
             Go(-1, -1, 2);
             Assert.Equal(start, rvc.avatarCoords);
@@ -117,12 +116,11 @@ namespace BeastBreaker.Tests
         }
 
         [Fact]
-        public void RescueDialogueUsesTheBiomeBackground()
+        public void RescuePlaysTheCharactersDialogue()
         {
             StartRegion("forest", "Mossy Hollow", "rescue-mallow");
             GoTo(RegionObjectType.Character);
             Assert.StartsWith("Mallow:", line);
-            Assert.Equal(DialogueBackground.Forest, overlays.Single().background);
         }
 
         [Fact]
@@ -135,6 +133,10 @@ namespace BeastBreaker.Tests
             Assert.Equal("Granny: The camp... we were too slow.", line);
             Assert.Equal("alchemilla-region-complete", Held(CompanionId.Alchemilla));
             Assert.True(rvc.gameOverView.view.gameObject.activeInHierarchy);
+            Talk();
+            Assert.Empty(transitions);
+            scene.Confirm();
+            Assert.Equal(SceneID.SettlementMain, transitions.Single().scene);
         }
     }
 }

@@ -119,6 +119,9 @@ namespace BeastBreaker.Tests
             scene.Action("UI/Inspect");
             var inspector = Object.FindObjectsOfType<InspectEquipmentController>().Single();
             Assert.Equal($"{item.displayName}{(armorUpgraded ? " (upgraded)" : "")}: {item.description}", inspector.shownText);
+            var start = rvc.avatarCoords;
+            scene.Click(rvc.region.GetCell(start).neighbors.First(c => c.regionObject == null).coords);
+            Assert.Equal(start, rvc.avatarCoords);
             scene.Cancel();
             Assert.Empty(Object.FindObjectsOfType<InspectEquipmentController>());
             Assert.True(view.isOpen);

@@ -9,38 +9,38 @@ namespace BeastBreaker.Dialogue
 {
     /// <summary>
     /// Overlay that plays conversations over the map: each line is shown (printed, and held in
-    /// currentLine) until the confirm button moves on to the next.
+    /// currentLine) until the confirm button moves on to the next. While it plays, its button group
+    /// holds the focus, so the press that moves a line on reaches no other button.
     /// </summary>
     public class DialogueOverlayController : MonoBehaviour
     {
-        [SerializeField] private float autoAdvanceSeconds = 2f;
+        [SerializeField] private ToggleButtonGroup buttonGroup;
 
         public string currentLine;
-        public DialogueBackground background;
 
         private TaskCompletionSource<bool> confirm;
 
         /// <summary>
-        /// Resolves after the last line; with autoAdvance each line moves on by itself after
-        /// autoAdvanceSeconds instead of waiting for confirm.
+        /// Resolves after the last line; the group that had the focus gets it back, with its
+        /// selection, on the next frame, so the last confirm does nothing else.
         /// </summary>
         public async Task PlayConversation(AssetReferenceDialogueData dialogue, DialogueBackground background, bool autoAdvance)
         {
-            if (dialogue == null || !dialogue.RuntimeKeyIsValid())
-            {
-                Debug.LogWarning("Skipping a conversation without dialogue data");
-                return;
-            }
-            this.background = background;
+            var previous = ToggleButtonGroup.GetFocusedGroup(buttonGroup.layer);
+            var previousToggle = previous?.selectedToggle;
+            ToggleButtonGroup.RegisterPendingFocus(buttonGroup, int.MaxValue);
             var data = await AssetManager.I.Load<DialogueData>(dialogue, AssetGroup.DialogueOverlay, "dialogue data");
             foreach (var line in data.lines)
             {
                 currentLine = $"{line.speaker}: {line.text}";
                 Console.WriteLine("[dialogue] " + currentLine);
-                if (autoAdvance) await Await.Seconds(autoAdvanceSeconds);
-                else await (confirm = new TaskCompletionSource<bool>()).Task;
+                await (confirm = new TaskCompletionSource<bool>()).Task;
             }
             currentLine = null;
+            await Await.NextUpdate();
+            ToggleButtonGroup.UnregisterPendingFocus(buttonGroup);
+            buttonGroup.LoseFocus();
+            if (previous != null && previous.isActiveAndEnabled) previous.Focus(previousToggle);
         }
 
         private void Update()

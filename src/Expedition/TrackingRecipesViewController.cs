@@ -84,6 +84,7 @@ namespace BeastBreaker.Expedition
             // Input is ignored until Show has finished its async setup, so confirm or cancel can't
             // fire on a half-built menu.
             if (!isReady) return;
+            if (RegionViewController.I.dialogueController.isPlayingDialogue) return;
 
             if (GalnefenInput.I.IsConfirmButtonDown()) OnCraft();
             if (GalnefenInput.I.IsCancelButtonDown()) OnBack();

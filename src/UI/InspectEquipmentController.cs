@@ -7,12 +7,13 @@ namespace BeastBreaker.UI
 {
     /// <summary>
     /// Equipment inspector: shows one item (held in `shownText`) and resolves when the player
-    /// confirms, cancels or presses the close button.
+    /// confirms, cancels or presses the close button (in a button group of its own).
     /// </summary>
     public class InspectEquipmentController : MonoBehaviour
     {
         [SerializeField] private Canvas canvas;
         [SerializeField] private ToggleButton closeButton;
+        [SerializeField] private ToggleButtonGroup buttonGroup;
 
         public string shownText;
 
@@ -38,6 +39,8 @@ namespace BeastBreaker.UI
             shownText = $"{equipment.displayName}{(upgraded ? " (upgraded)" : "")}: {equipment.description}";
             Debug.Log("Inspecting " + shownText);
             closed = new TaskCompletionSource<bool>();
+            // The inspector holds the focus while open, so no other view takes input under it.
+            buttonGroup.Focus(closeButton);
             return closed.Task;
         }
 
@@ -48,6 +51,7 @@ namespace BeastBreaker.UI
 
         private void Close()
         {
+            buttonGroup.LoseFocus();
             closed?.TrySetResult(true);
         }
     }

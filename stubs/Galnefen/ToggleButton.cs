@@ -60,6 +60,8 @@ namespace Galnefen
             onConfirm?.Invoke();
         }
 
+        internal void Announce() => onToggle?.Invoke(true);
+
         internal void SetSelectedState(bool selected)
         {
             if (isSelected == selected) return;

@@ -139,7 +139,10 @@ namespace Galnefen
             if (previous != null && previous != this) previous.LoseFocus();
 
             if (toggles.Count == 0) BuildSortedToggleList();
-            SetSelected(toggle ?? (IsSelectable(defaultSelection) ? defaultSelection : FirstSelectable()));
+            var target = toggle ?? (IsSelectable(defaultSelection) ? defaultSelection : FirstSelectable());
+            // Taking focus announces the selection, also when the toggle was selected already.
+            if (target != null && target == selectedToggle) target.Announce();
+            else SetSelected(target);
         }
 
         private ToggleButton FirstSelectable()
