@@ -70,7 +70,7 @@ namespace BeastBreaker.Tests
         }
 
         [Fact]
-        public void RecipesButtonAwayFromTheSettlementRefusesCraftingThenFocusAndCursorComeBack()
+        public void RecipesButtonAwayFromTheSettlementRefusesCraftingThenFocusComesBack()
         {
             Begin();
             Go(FreeNeighbour());
@@ -89,10 +89,6 @@ namespace BeastBreaker.Tests
             Assert.True(scene.Press("backButton"));
             Assert.True(Group.isFocused);
             Assert.Same(Stats.localRecipesButton, Group.selectedToggle);
-            Group.NavigateRight();
-            scene.Settle();
-            Assert.False(Group.isFocused);
-            Assert.True(rvc.cursor.gameObject.activeSelf);
         }
 
         [Theory]

@@ -38,9 +38,6 @@ namespace Galnefen
             Confirm();
         }
 
-        /// <summary>Host: the pointer moves over the button, which selects it.</summary>
-        public void Hover() => Select();
-
         /// <summary>Host (or navigation): selects this button in its group; raises onToggle(true).</summary>
         public void Select()
         {

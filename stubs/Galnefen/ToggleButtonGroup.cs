@@ -178,19 +178,5 @@ namespace Galnefen
             if (focusedGroups.TryGetValue(layer, out var group) && ReferenceEquals(group, this))
                 focusedGroups.Remove(layer);
         }
-
-        // ---- host API ----
-
-        /// <summary>Host: gamepad left on the focused group; it navigates away to the left.</summary>
-        public void NavigateLeft()
-        {
-            if (isFocused) onNavigateAwayLeft?.Invoke();
-        }
-
-        /// <summary>Host: gamepad right on the focused group; it navigates away to the right.</summary>
-        public void NavigateRight()
-        {
-            if (isFocused) onNavigateAwayRight?.Invoke();
-        }
     }
 }
