@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace BeastBreaker
 {
     public enum SceneID
@@ -40,7 +38,5 @@ namespace BeastBreaker
             }
             return default;
         }
-
-        public override string ToString() => string.Join("\n", data.Select(item => item?.ToString() ?? "null"));
     }
 }

@@ -30,12 +30,5 @@ namespace BeastBreaker.Data
         /// </summary>
         public AssetReferenceSprite nextClueIcon =>
             UsesClues() ? quest.clues.icons[Mathf.Min(cluesFound, quest.clues.count - 1)] : null;
-
-        public override string ToString()
-        {
-            string questText = quest != null ? $", quest \"{quest.name}\"" : "";
-            string clueText = UsesClues() ? $", clues {cluesFound}/{quest.clues.count}" : "";
-            return $"ExpeditionData({biome?.name} \"{locationName}\", beast {beast}{questText}{clueText})";
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using BeastBreaker.Beasts;
 using BeastBreaker.Shared.StatTracking;
 
@@ -19,14 +18,5 @@ namespace BeastBreaker.Data
         public bool didFindClue;
         public QuestData clueQuest;
         public int clueIndex;
-
-        public override string ToString()
-        {
-            string items = consumables == null ? "" : string.Join(", ", consumables.Select(x => x != null ? x.name : "-"));
-            string clue = didFindClue ? $"clue {clueIndex + 1} of \"{clueQuest?.name}\"" : "no clue";
-            string statText = stats == null ? "" : string.Join(", ", stats.Select(x => $"{x.id} {x.value}"));
-            return $"TrackingData(beast {beastIdentity?.displayName} {beastStats}, essence {(essenceData != null ? essenceData.name : "-")}, " +
-                   $"consumables [{items}], {(didPlayerStartFight ? "player" : "beast")} started the fight, {clue}, stats [{statText}])";
-        }
     }
 }

@@ -47,9 +47,6 @@ namespace BeastBreaker.Expedition
             public bool wasDestroyed;
 
             public bool isUnknown => !wasDiscovered;
-
-            public override string ToString() =>
-                $"{(isUnknown ? "?" : type.ToString())}{(wasActivated ? " absorbed" : "")}{(wasDestroyed ? " destroyed" : "")}";
         }
 
         public Resource materials = new Resource(0);
