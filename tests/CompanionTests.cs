@@ -130,7 +130,7 @@ namespace BeastBreaker.Tests
             Assert.Equal("Scout a cell and everything around it.", panel.promptFieldStringEvent.text);
             Assert.Empty(panel.GetComponentsInChildren<CompanionButtonView>());
             Assert.Same(Comp<Jonquil>(), rvc.companions.selectedCompanion);
-            Assert.Equal(1, rvc.onClickCoords.count);
+            Assert.True(prompting);
             Assert.True(scene.Press("cancelButton"));
             Assert.False(prompting);
             Assert.Null(rvc.onClickCoords);
@@ -170,7 +170,6 @@ namespace BeastBreaker.Tests
             Use(name, target);
             Assert.True(prompting);
             Assert.Equal(party, rvc.avatarCoords);
-            Assert.Equal(1, rvc.onClickCoords.count);
             scene.Press("cancelButton");
             Assert.False(rvc.chosenCompanions[0].wasUsed);
             Assert.Null(rvc.onClickCoords);

@@ -55,7 +55,7 @@ namespace BeastBreaker.Tests
             Start();
             scene.Debug();
             Assert.Equal(new[] { "Set Materials", "Reveal Map", "Switch Companion", "Reactivate Companion", "Freeze Beast" },
-                panel.toolButtons.Select(b => b.name));
+                scene.ActiveButtons().Where(b => b.transform.parent == panel.transform).Select(b => b.name));
             Assert.True(panel.transform.IsChildOf(scene.debugTools.transform));
             scene.Debug();
             Assert.Null(panel);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using BeastBreaker.Data;
 using BeastBreaker.Example;
@@ -140,8 +138,7 @@ namespace BeastBreaker.Tests
             Assert.Empty(region.GetAllObjectsOfType(RegionObjectType.Settlement));
             Assert.True(rvc.gameOverView.view.gameObject.activeSelf);
             Assert.Contains("Mossy Hollow", rvc.gameOverView.view.Get<TextView>("settlementText").text);
-            Assert.Equal(biome.loseTrack, SoundController.I.currentMusic);
-            Assert.Null(SoundController.I.currentAmbience);
+            Assert.Equal(new[] { $"stop ambience {biome.ambienceTrack}", $"stop music {biome.musicTrack}", $"music {biome.loseTrack}" }, Sounds().TakeLast(3));
             Assert.True(rvc.dialogueController.isPlayingDialogue);
             Assert.Empty(transitions);
             scene.Press("returnHomeButton");
@@ -160,14 +157,14 @@ namespace BeastBreaker.Tests
             scene.Action("UI/Menu");
             var menu = Menu();
             Assert.Equal(0f, Time.timeScale);
-            Assert.True(menu.isOpen);
+            Assert.True(menu.gameObject.activeInHierarchy);
             Assert.True(menu.warnOnQuit);
             Assert.Contains("will be lost", menu.unsavedAlertContent);
             Assert.True(menu.GetComponent<BBPauseMenuController>().abandonButton.gameObject.activeInHierarchy);
             scene.Action("UI/Menu");
             scene.Press("Resume");
             Assert.Equal(1f, Time.timeScale);
-            Assert.False(menu.isOpen);
+            Assert.False(menu.gameObject.activeInHierarchy);
             Assert.Empty(transitions);
             Assert.True(rvc.enabled);
         }
@@ -176,22 +173,15 @@ namespace BeastBreaker.Tests
         public void AbandonQuitsToTheSettlementWithoutAnError()
         {
             Start();
-            var output = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                scene.Press("menuButton");
-                Assert.Equal(0f, Time.timeScale);
-                scene.Press("Abandon");
-            }
-            finally { Console.SetOut(output); }
+            scene.Press("menuButton");
+            Assert.Equal(0f, Time.timeScale);
+            scene.Press("Abandon");
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(RegionEndCondition.Quit, rvc.endCondition);
             var (id, data) = transitions.Single();
             Assert.Equal(SceneID.SettlementMain, id);
             Assert.Same(rvc.expeditionData, data.GetData<ExpeditionData>());
-            Assert.DoesNotContain("[error]", text.ToString());
+            Assert.DoesNotContain("[error]", printed.ToString());
         }
     }
 }

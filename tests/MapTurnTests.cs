@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BeastBreaker.Data;
@@ -74,16 +73,14 @@ namespace BeastBreaker.Tests
         public void GenerationGivesUpAfterFiftyTriesAndTheControllerRetriesWithoutABeast()
         {
             var beastRule = SceneSetup.Load<GameObject>("prefab/generator/forest").GetComponent<DefaultRegionGenerator>().objects.Single(o => o.type == RegionObjectType.Beast);
-            var (log, output) = (new StringWriter(), Console.Out);
             try
             {
                 beastRule.minCount = beastRule.maxCount = 0;
-                Console.SetOut(log);
                 StartRegion("forest", "Thornwood Edge");
             }
-            finally { beastRule.minCount = beastRule.maxCount = 1; Console.SetOut(output); }
-            Assert.Equal(100, log.ToString().Split('\n').Count(l => l.Contains("Map generation failed. Retrying...")));
-            Assert.Contains("Could not generate region after 100 attempts", log.ToString());
+            finally { beastRule.minCount = beastRule.maxCount = 1; }
+            Assert.Equal(100, printed.ToString().Split('\n').Count(l => l.Contains("Map generation failed. Retrying...")));
+            Assert.Contains("Could not generate region after 100 attempts", printed.ToString());
 
             var impossible = new GameObject("gen").AddComponent<DefaultRegionGenerator>();
             impossible.gridSize = 1;
@@ -135,7 +132,7 @@ namespace BeastBreaker.Tests
 
             var obstacle = (Obstacle)All(RegionObjectType.Obstacle)[0];
             scene.Click(obstacle.coords);
-            Assert.Equal("one-shot " + obstacle.blockMoveSound, SoundController.I.history.Last());
+            Assert.Equal("one-shot " + obstacle.blockMoveSound, Sounds().Last());
 
             var asked = new List<Vector3Int>();
             rvc.preMoveValidation = (r, c) => { asked.Add(c); return false; };
@@ -182,14 +179,16 @@ namespace BeastBreaker.Tests
             var b = rvc.beastStats;
             int[] Stats() => new[] { b.strength, b.defense, b.level, rvc.beast.speed, b.aggro };
             var before = Stats();
+            var camera = WorldCamera.I.shaker.transform;
+            var still = camera.localPosition;
             scene.Click(Around(rvc.avatarCoords).First(c => c.regionObject == null).coords, settle: false);
             Assert.True(EngineHost.RunUntil(() => region.stats.crystals == 1));
-            Assert.True(WorldCamera.I.shaker.isShaking);
+            Assert.True(EngineHost.RunUntil(() => camera.localPosition != still, 2));
             scene.Settle();
 
             Assert.Equal(pool.coords, rvc.beast.coords);
             Assert.Equal(2, region.GetObjectCount(RegionObjectType.CorruptionPool));
-            Assert.Contains("one-shot " + rvc.beast.consumePool1, SoundController.I.history);
+            Assert.Contains("one-shot " + rvc.beast.consumePool1, Sounds());
             var delta = Stats().Zip(before, (a, c) => a - c).ToArray();
             Assert.Equal(new[] { BuffType.Strength, BuffType.Defense, BuffType.Level, BuffType.Speed, BuffType.Aggro }
                 .Select(t => t != type ? 0 : t == BuffType.Aggro ? -1 : t == BuffType.Speed ? 1 : 3), delta);

@@ -70,7 +70,7 @@ namespace BeastBreaker.Tests
 
     public class RegionObjectTests : MapTest
     {
-        float Flag(AmbienceParameter p) => SoundController.I.GetAmbienceParameter(rvc.expeditionData.biome.ambienceTrack, p);
+        string Flag(AmbienceParameter p) => Sounds().LastOrDefault(s => s.StartsWith($"ambience {rvc.expeditionData.biome.ambienceTrack} {p} = "))?.Split(" = ")[1];
 
         IEnumerable<RegionCell> Ray(Vector3Int from, Vector3Int d)
         {
@@ -102,7 +102,7 @@ namespace BeastBreaker.Tests
             var camp = Here;
             Go(FreeNeighbour());
             scene.Click(camp.coords);
-            Assert.Equal(1, Flag(AmbienceParameter.IsShop));
+            Assert.Equal("1", Flag(AmbienceParameter.IsShop));
             Assert.True(Open && scene.isResolving);
             scene.Cancel();
             Assert.False(Open || scene.isResolving);
@@ -111,7 +111,7 @@ namespace BeastBreaker.Tests
             Assert.True(scene.Press("backButton"));
             Assert.False(scene.isResolving);
             Go(FreeNeighbour());
-            Assert.Equal(0, Flag(AmbienceParameter.IsShop));
+            Assert.Equal("0", Flag(AmbienceParameter.IsShop));
         }
 
         [Fact]
@@ -124,7 +124,7 @@ namespace BeastBreaker.Tests
             Put(RegionObjectType.Tower, tower);
             Put(RegionObjectType.Obstacle, Cell(t + d * 2));
             Go(tower);
-            Assert.Equal(1, Flag(AmbienceParameter.IsTower));
+            Assert.Equal("1", Flag(AmbienceParameter.IsTower));
             var lines = Region.neighborDirs.SelectMany(x => Ray(t, x)).ToList();
             Assert.All(lines, c => Assert.True(c.isVisible));
             Assert.Contains(Cell(t + d * 2), lines);
@@ -132,7 +132,7 @@ namespace BeastBreaker.Tests
             var away = tower.neighbors.First(c => c.regionObject == null);
             Go(away);
             Assert.All(lines.Where(c => Dist(c, away) > 1), c => Assert.False(Shown(c)));
-            Assert.Equal(0, Flag(AmbienceParameter.IsTower));
+            Assert.Equal("0", Flag(AmbienceParameter.IsTower));
         }
 
         [Fact]
@@ -159,7 +159,7 @@ namespace BeastBreaker.Tests
             var view = Object.FindObjectsOfType<FoundClueView>().Single();
             Assert.StartsWith($"Clue 1 of {expedition.quest.clues.count} found: {expedition.quest.clues.name}.", view.shownText);
             Assert.Null(cell.regionObject);
-            Assert.Contains("one-shot event:/Tracking/Clue/Collect", SoundController.I.history);
+            Assert.Contains("one-shot event:/Tracking/Clue/Collect", Sounds());
             Assert.Equal(0, expedition.cluesFound);
             scene.Confirm();
             Assert.Empty(Object.FindObjectsOfType<FoundClueView>());

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using BeastBreaker;
 using BeastBreaker.Example;
 using Galnefen;
@@ -12,20 +14,26 @@ using Xunit;
 namespace BeastBreaker.Tests
 {
     /// <summary>
-    /// Builds the tracking scene as the example does and records the scene hand-offs; each test
-    /// starts from a fresh engine world.
+    /// Builds the tracking scene as the example does and records the scene hand-offs and what is
+    /// printed; each test starts from a fresh engine world.
     /// </summary>
     public abstract class SceneTest : IDisposable
     {
         protected SceneSetup scene;
         protected readonly List<(SceneID scene, SceneData data)> transitions = new List<(SceneID, SceneData)>();
+        protected readonly StringWriter printed = new StringWriter();
+        readonly TextWriter output = Console.Out;
 
         protected SceneTest()
         {
             EngineHost.Reset();
             GalnefenInput.Reset();
             SceneTransitioner.onTransition += OnTransition;
+            Console.SetOut(printed);
         }
+
+        /// <summary>The sounds printed so far, without the "[sound] " prefix.</summary>
+        protected List<string> Sounds() => printed.ToString().Split('\n').Where(l => l.StartsWith("[sound] ")).Select(l => l[8..].TrimEnd('\r')).ToList();
 
         void OnTransition(SceneID id, SceneData data) => transitions.Add((id, data));
 
@@ -43,6 +51,7 @@ namespace BeastBreaker.Tests
         public void Dispose()
         {
             SceneTransitioner.onTransition -= OnTransition;
+            Console.SetOut(output);
             EngineHost.Reset();
         }
     }

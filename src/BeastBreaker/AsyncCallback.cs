@@ -14,8 +14,6 @@ namespace BeastBreaker
     {
         private readonly List<Delegate> handlers = new List<Delegate>();
 
-        public int count => handlers.Count;
-
         protected void Add(Delegate handler)
         {
             if (handler != null) handlers.Add(handler);

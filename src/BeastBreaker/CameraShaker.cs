@@ -20,7 +20,6 @@ namespace BeastBreaker
     /// </summary>
     public class CameraShaker : MonoBehaviour
     {
-        public bool isShaking => timeLeft > 0f;
         public Vector3 offset { get; private set; }
 
         private float duration;

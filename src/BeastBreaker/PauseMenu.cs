@@ -31,8 +31,6 @@ namespace BeastBreaker
         public bool warnOnQuit;
         public string unsavedAlertContent;
 
-        public bool isOpen => pending != null;
-
         private TaskCompletionSource<PauseResult> pending;
 
         private void OnEnable()

@@ -1,25 +1,17 @@
 using System;
-using System.Collections.Generic;
 using BeastBreaker.Data;
 
 namespace BeastBreaker
 {
     /// <summary>
     /// The game's audio front over FMOD events. Nothing is heard here: each play, stop and
-    /// parameter change is recorded in history and printed as "[sound] ...". Only ambience is
-    /// checked against the known events (a non-empty path starting with "event:/").
+    /// parameter change is printed as "[sound] ...". Only ambience is checked against the known
+    /// events (a non-empty path starting with "event:/").
     /// </summary>
     public class SoundController : VoSingleton<SoundController>
     {
-        public bool printPlays = true;
-
-        public readonly List<string> history = new List<string>();
-        public string currentMusic { get; private set; }
-        public string currentAmbience { get; private set; }
-
-        private readonly Dictionary<(string, AmbienceParameter), float> ambienceParameters = new Dictionary<(string, AmbienceParameter), float>();
-
-        public static bool IsKnownEvent(string path) => !string.IsNullOrEmpty(path) && path.StartsWith("event:/");
+        private string currentMusic;
+        private string currentAmbience;
 
         public void PlayOneShot(string path)
         {
@@ -44,7 +36,7 @@ namespace BeastBreaker
 
         public void PlayAmbience(string path)
         {
-            if (!IsKnownEvent(path))
+            if (string.IsNullOrEmpty(path) || !path.StartsWith("event:/"))
             {
                 throw new FMODUnity.EventNotFoundException(path ?? "");
             }
@@ -61,19 +53,12 @@ namespace BeastBreaker
 
         public void SetAmbienceParameter(string track, AmbienceParameter parameter, float value)
         {
-            ambienceParameters[(track, parameter)] = value;
             Record($"ambience {track} {parameter} = {value}");
-        }
-
-        public float GetAmbienceParameter(string track, AmbienceParameter parameter)
-        {
-            return ambienceParameters.TryGetValue((track, parameter), out float value) ? value : 0f;
         }
 
         private void Record(string entry)
         {
-            history.Add(entry);
-            if (printPlays) Console.WriteLine("[sound] " + entry);
+            Console.WriteLine("[sound] " + entry);
         }
     }
 }

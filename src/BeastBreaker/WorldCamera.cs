@@ -16,7 +16,6 @@ namespace BeastBreaker
         /// </summary>
         public Vector2 position
         {
-            get => transform.position;
             set => transform.position = new Vector3(value.x, value.y, transform.position.z);
         }
 

@@ -12,7 +12,6 @@ namespace BeastBreaker.DebugTools
     /// </summary>
     public class DebugToolViewController : MonoBehaviour
     {
-        public List<ToggleButton> toolButtons = new List<ToggleButton>();
         /// <summary>The buttons of the open choice popup; empty when none is open.</summary>
         public List<ToggleButton> choiceButtons = new List<ToggleButton>();
 
@@ -25,9 +24,7 @@ namespace BeastBreaker.DebugTools
         {
             foreach (var tool in tools)
             {
-                var button = AddButton(tool.name, transform);
-                button.onConfirm += tool.Execute;
-                toolButtons.Add(button);
+                AddButton(tool.name, transform).onConfirm += tool.Execute;
             }
         }
 

@@ -9,7 +9,6 @@ namespace BeastBreaker.Resources
     public class ResourceChangeRecord
     {
         public int changeAmount;
-        public int amount;
     }
 
     /// <summary>
@@ -50,7 +49,7 @@ namespace BeastBreaker.Resources
             if (change <= 0) return false;
 
             onChanged?.Invoke();
-            await onGain.Invoke(new ResourceChangeRecord() { changeAmount = change, amount = this.amount });
+            await onGain.Invoke(new ResourceChangeRecord() { changeAmount = change });
             return true;
         }
 

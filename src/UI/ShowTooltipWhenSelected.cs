@@ -9,7 +9,7 @@ namespace BeastBreaker.UI
     /// Base of views that show a tooltip while their ToggleButton is selected or hovered. The shown
     /// text is held in `tooltip` (null while hidden); GetTooltipDetails returning null shows none.
     /// </summary>
-    public abstract class ShowTooltipWhenSelected : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+    public abstract class ShowTooltipWhenSelected : MonoBehaviour, IPointerEnterHandler
     {
         public string tooltip;
 
@@ -34,11 +34,6 @@ namespace BeastBreaker.UI
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
             OnSelected();
-        }
-
-        public void OnPointerExit(PointerEventData eventData)
-        {
-            OnDeselected();
         }
 
         public void OnSelected()

@@ -34,9 +34,6 @@ namespace BeastBreaker.Data.Equipment
             slots[slot] = weapon;
         }
 
-        public Weapon GetWeapon(WeaponType type, int slot) =>
-            weaponSlots.TryGetValue(type, out Weapon[] slots) ? slots[slot] : null;
-
         public void EquipArmor(ArmorSetData armor)
         {
             this.armor = armor;

@@ -17,7 +17,6 @@ namespace BeastBreaker.Data.Equipment
     {
         public string displayName;
         [TextArea] public string description;
-        public Sprite icon;
     }
 
     public class Weapon : Equipment
