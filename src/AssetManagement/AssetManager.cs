@@ -103,8 +103,6 @@ namespace BeastBreaker.AssetManagement
 
         private async Task<T> LoadAsset<T>(AssetReference reference, AssetGroup group, string name)
         {
-            if (reference == null || !reference.RuntimeKeyIsValid())
-                throw new ArgumentException($"Cannot load {name ?? typeof(T).Name}: no valid asset reference");
             var handle = Addressables.LoadAssetAsync<T>(reference);
             GetGroup(group).releases.Add(() => Addressables.Release(handle));
             T asset = await handle.Task;

@@ -15,10 +15,6 @@ namespace BeastBreaker
 
         public virtual void Awake()
         {
-            if (instance != null && instance != this)
-            {
-                Debug.LogWarning($"A second {typeof(T).Name} woke up; it replaces the first as {typeof(T).Name}.I");
-            }
             instance = this as T;
         }
 

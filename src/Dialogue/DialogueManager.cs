@@ -55,9 +55,7 @@ namespace BeastBreaker.Dialogue
 
         private async Task LoadScripts()
         {
-            // A failed load (no script in the content) leaves no scripts rather than failing every Trigger.
-            var loaded = await Addressables.LoadAssetsAsync<DialogueScriptMetadata>(scriptLabel, null).Task;
-            scripts = loaded != null ? new List<DialogueScriptMetadata>(loaded) : new List<DialogueScriptMetadata>();
+            scripts = new List<DialogueScriptMetadata>(await Addressables.LoadAssetsAsync<DialogueScriptMetadata>(scriptLabel, null).Task);
         }
     }
 }

@@ -73,17 +73,9 @@ namespace BeastBreaker.Save
                     cluesFound = expedition.cluesFound
                 }
             };
-            // A failed write is reported but does not stop the region from starting.
-            try
-            {
-                Directory.CreateDirectory(Application.persistentDataPath);
-                File.WriteAllText(trackingAutosavePath, JsonSerializer.Serialize(save, new JsonSerializerOptions { WriteIndented = true }));
-                Debug.Log("Tracking autosave written to " + trackingAutosavePath);
-            }
-            catch (System.Exception exception) when (exception is IOException || exception is System.UnauthorizedAccessException)
-            {
-                Debug.LogError("Tracking autosave failed: " + exception.Message);
-            }
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(trackingAutosavePath, JsonSerializer.Serialize(save, new JsonSerializerOptions { WriteIndented = true }));
+            Debug.Log("Tracking autosave written to " + trackingAutosavePath);
             return Task.CompletedTask;
         }
     }

@@ -38,12 +38,8 @@ namespace BeastBreaker.Shared.StatTracking
             if (!stats.ContainsKey(id)) stats[id] = new StatData { id = id };
         }
 
-        /// <summary>
-        /// A stat that was never registered is registered first.
-        /// </summary>
         public void ModifyStat(StatId id, int delta)
         {
-            RegisterStat(id);
             stats[id].value += delta;
         }
     }

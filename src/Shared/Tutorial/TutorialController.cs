@@ -16,7 +16,7 @@ namespace BeastBreaker.Shared.Tutorial
 
         protected int currentPhaseIndex { get; private set; } = -1;
 
-        private TutorialPhase[] phases = new TutorialPhase[0];
+        private TutorialPhase[] phases;
 
         protected virtual void Awake()
         {
@@ -33,19 +33,12 @@ namespace BeastBreaker.Shared.Tutorial
             foreach (var phase in phases) phase.controller = this;
         }
 
-        /// <summary>
-        /// After the last phase has ended no phase runs any more.
-        /// </summary>
         protected internal void NextPhase()
         {
-            if (currentPhaseIndex >= phases.Length) return;
             if (currentPhaseIndex >= 0) phases[currentPhaseIndex].OnEnd();
             currentPhaseIndex++;
-            if (currentPhaseIndex < phases.Length)
-            {
-                Debug.Log($"{name}: tutorial phase {currentPhaseIndex + 1} of {phases.Length}");
-                phases[currentPhaseIndex].OnBegin();
-            }
+            Debug.Log($"{name}: tutorial phase {currentPhaseIndex + 1} of {phases.Length}");
+            phases[currentPhaseIndex].OnBegin();
         }
     }
 
