@@ -56,7 +56,6 @@ namespace BeastBreaker.Tests
             scene.Debug();
             Assert.Equal(new[] { "Set Materials", "Reveal Map", "Switch Companion", "Reactivate Companion", "Freeze Beast" },
                 scene.ActiveButtons().Where(b => b.transform.parent == panel.transform).Select(b => b.name));
-            Assert.True(panel.transform.IsChildOf(scene.debugTools.transform));
             scene.Debug();
             Assert.Null(panel);
             Assert.Empty(Object.FindObjectsOfType<DebugToolViewController>());

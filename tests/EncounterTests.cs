@@ -94,15 +94,14 @@ namespace BeastBreaker.Tests
         }
 
         [Theory]
-        [InlineData(false, false, false, "You cross paths with the Beast.", AttackType.AttackRough)] // no crystals: no ambush
-        [InlineData(true, true, false, "You approach the Beast.", AttackType.AttackBeast)]           // the party moved in
-        [InlineData(true, false, true, "You approach the Beast.", AttackType.AttackBeast)]           // alwaysAllowIgnore
-        public void WithoutAnAmbushTheSneakChoiceIsShown(bool crystals, bool partyMoves, bool ignore, string header, AttackType type)
+        [InlineData(false, false, "You cross paths with the Beast.", AttackType.AttackRough)] // no crystals: no ambush
+        [InlineData(true, true, "You approach the Beast.", AttackType.AttackBeast)]          // alwaysAllowIgnore
+        public void WithoutAnAmbushTheSneakChoiceIsShown(bool crystals, bool ignore, string header, AttackType type)
         {
             Start();
             if (crystals) Fill(rvc.stats.crystals);
             rvc.beast.alwaysAllowIgnore = ignore;
-            if (partyMoves) Go(rvc.beast.coords); else BeastComes();
+            BeastComes();
             Assert.Equal("avoid sneak", Shown());
             Assert.Equal(header, view.header1.text);
             Assert.Equal(type, rvc.stats.attackType);

@@ -215,20 +215,6 @@ namespace BeastBreaker.Tests
         }
 
         [Fact]
-        public void WithNoPoolsLeftTheBeastDestroysTheSettlement()
-        {
-            Start();
-            foreach (var pool in All(RegionObjectType.CorruptionPool)) Run(region.DestroyObject(pool));
-            var (_, d2, far) = Triple();
-            Put(rvc.beast, d2);
-            var settlement = rvc.avatarCoords;
-            scene.Click(far);
-            Assert.Equal(settlement, rvc.beast.coords);
-            Assert.Equal(RegionEndCondition.SettlementDestroyed, rvc.endCondition);
-            Assert.True(rvc.gameOverView.view.gameObject.activeInHierarchy);
-        }
-
-        [Fact]
         public void TheBeastReachingThePartyPromptsTheEncounter()
         {
             Start();

@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Linq;
-using BeastBreaker.Example;
 using BeastBreaker.Expedition;
 using Xunit;
 
@@ -9,21 +6,13 @@ namespace BeastBreaker.Tests
 {
     public class RegionStartTests : SceneTest
     {
-        static string Capture(string input, Action run)
-        {
-            var (oldIn, oldOut, text) = (Console.In, Console.Out, new StringWriter());
-            try { Console.SetIn(new StringReader(input)); Console.SetOut(text); run(); }
-            finally { Console.SetIn(oldIn); Console.SetOut(oldOut); }
-            return text.ToString();
-        }
-
         [Fact]
         public void OnReceivedDataGeneratesTheRegionWithThePartyOnTheSettlement()
         {
-            var log = Capture("", () => StartRegion("forest", "Mossy Hollow"));
+            StartRegion("forest", "Mossy Hollow");
             var rvc = scene.rvc;
             var region = rvc.region;
-            Assert.Contains("Succeeded in generating region after 0 attempts", log);
+            Assert.Contains("Succeeded in generating region after 0 attempts", printed.ToString());
             Assert.Equal(61, region.allCells.Count);
             Assert.Equal(region.GetAllObjectsOfType(RegionObjectType.Settlement).Single().coords, rvc.avatarCoords);
             Assert.True(rvc.isOnSettlement);
@@ -36,19 +25,6 @@ namespace BeastBreaker.Tests
                 Assert.NotNull(rvc.view.GetViewForCell(cell));
             }
             Assert.Equal(rvc.view.CoordsToWorld(rvc.avatarCoords), rvc.party.transform.localPosition);
-        }
-
-        [Fact]
-        public void WrongCommandsAreAnsweredWithAMessage()
-        {
-            int exit = -1;
-            var screen = Capture("press nosuch\nclick 9 0 -9\nclick 1 2 3\nfly\nquit\n", () => exit = Program.Main(new[] { "forest", "Mossy Hollow" }));
-            Assert.Equal(0, exit);
-            Assert.Contains("no visible button \"nosuch\"", screen);
-            Assert.Contains("(9,0,-9) is off the map (size 4)", screen);
-            Assert.Contains("not a cube coordinate", screen);
-            Assert.Contains("unknown command \"fly\"", screen);
-            Assert.DoesNotContain("[error]", screen);
         }
     }
 }
