@@ -18,12 +18,7 @@ namespace UnityEngine
             set { if (gameObject != null) gameObject.name = value; else base.name = value; }
         }
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentInChildren(type, includeInactive);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
 
@@ -94,17 +89,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.done = true;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in EngineHost.coroutines)
-                if (co.owner == this && co.routine == routine) co.done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var co in EngineHost.coroutines)
@@ -114,56 +98,27 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    /// <summary>yield null = next frame; nested IEnumerator runs in place; WaitForSeconds (scaled); yield a Coroutine to wait for it.</summary>
+    /// <summary>Every yield (the code yields only null) resumes on the next frame.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
         internal bool done;
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         int resumeFrame;
-        float resumeTime = float.MinValue;
-        Coroutine waitFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
             this.routine = routine;
-            stack.Push(routine);
         }
 
         internal void Step()
         {
-            if (done || EngineHost.frameCount < resumeFrame || Time.time < resumeTime) return;
-            if (waitFor != null && !waitFor.done) return;
-            waitFor = null;
+            if (done || EngineHost.frameCount < resumeFrame) return;
             try
             {
-                while (stack.Count > 0)
-                {
-                    var top = stack.Peek();
-                    if (!top.MoveNext())
-                    {
-                        stack.Pop();
-                        continue;
-                    }
-                    if (top.Current is IEnumerator nested)
-                    {
-                        stack.Push(nested);
-                        continue;
-                    }
-                    resumeFrame = EngineHost.frameCount + 1;
-                    if (top.Current is WaitForSeconds w) resumeTime = Time.time + w.seconds;
-                    if (top.Current is Coroutine c) waitFor = c;
-                    return;
-                }
-                done = true;
+                if (routine.MoveNext()) resumeFrame = EngineHost.frameCount + 1;
+                else done = true;
             }
             catch (Exception e)
             {

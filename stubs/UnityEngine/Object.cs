@@ -29,15 +29,9 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Cloner.Clone(original, parent, worldPositionStays, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Cloner.Clone(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Cloner.Clone(original, parent, false, (position, rotation));
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null);
+            (T)Cloner.Clone(original, parent, worldPositionStays);
 
         /// <summary>Scene objects' components of type T, in hierarchy order (roots in creation order).</summary>
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
@@ -77,7 +71,7 @@ namespace UnityEngine
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        public static Object Clone(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? at)
+        public static Object Clone(Object original, Transform parent, bool worldStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -99,14 +93,12 @@ namespace UnityEngine
                 if (s is Behaviour sb) ((Behaviour)d)._enabled = sb._enabled;
             }
             root.name = src.name + "(Clone)";
-            if (at != null || (parent != null && worldStays))
+            root.transform.SetParent(parent, false);
+            if (parent != null && worldStays)
             {
-                var (pos, rot) = at ?? (src.transform.position, src.transform.rotation);
-                root.transform.SetParent(parent, false);
-                root.transform.position = pos;
-                root.transform.rotation = rot;
+                root.transform.position = src.transform.position;
+                root.transform.rotation = src.transform.rotation;
             }
-            else root.transform.SetParent(parent, false);
             root.assetRoot = false;
             root.Refresh();
             return (Object)map[original];
