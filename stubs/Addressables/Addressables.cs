@@ -16,8 +16,6 @@ namespace UnityEngine.AddressableAssets
 
         public AssetReference(string guid) { m_AssetGUID = guid; }
 
-        public string AssetGUID => m_AssetGUID;
-
         public virtual object RuntimeKey => m_AssetGUID;
 
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
@@ -46,11 +44,8 @@ namespace UnityEngine.AddressableAssets
     /// <summary>No asset (of the requested type) has this key or label.</summary>
     public class InvalidKeyException : Exception
     {
-        public object Key { get; }
-        public Type Type { get; }
-
         public InvalidKeyException(object key, Type type)
-            : base("No asset found for key '" + key + "' of type " + type.Name) { Key = key; Type = type; }
+            : base("No asset found for key '" + key + "' of type " + type.Name) { }
     }
 
     public static class Addressables
@@ -58,7 +53,7 @@ namespace UnityEngine.AddressableAssets
         /// <summary>
         /// Loads the asset with this key (a string or an AssetReference). For a prefab key, TObject GameObject
         /// gives the root, a component type gives the root's component. Completes on a later frame; on failure
-        /// the handle's Status is Failed, the error is logged and the result is default.
+        /// the error is logged and the result is default.
         /// </summary>
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
             => new AsyncOperationHandle<TObject>(new Operation<TObject>(
@@ -81,9 +76,7 @@ namespace UnityEngine.AddressableAssets
             }));
 
         /// <summary>Ends the handle (loaded assets stay cached). Releasing a handle twice throws, as in Unity.</summary>
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => Release((AsyncOperationHandle)handle);
-
-        public static void Release(AsyncOperationHandle handle)
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
         {
             if (handle.op == null) throw new InvalidOperationException("Attempting to use an invalid operation handle");
             handle.op.Release();

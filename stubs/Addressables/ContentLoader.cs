@@ -21,7 +21,7 @@ namespace UnityEngine.AddressableAssets
     /// <summary>
     /// Content format: each file is one JSON object { "key": asset, ... }; keys are unique across files.
     /// An asset is { "$type": "TypeName", fields... } (a data asset, "name" defaults to the key),
-    /// { "$prefab": GameObject } with GameObject = { "name", "active", "localPosition", "components":
+    /// { "$prefab": GameObject } with GameObject = { "name", "active", "components":
     /// [ { "$type", fields... } ], "children": [ GameObject... ] }, or { "$sprite": "name" } (a blank sprite).
     /// Any asset may carry "$labels": [ ... ] for LoadAssetsAsync.
     /// </summary>
@@ -91,7 +91,6 @@ namespace UnityEngine.AddressableAssets
                 built[key] = asset;
                 SetFields(asset, json, null);
                 FillDefaults(asset, 0);
-                if (asset is ScriptableObject) { Call(asset, "Awake"); Call(asset, "OnEnable"); }
                 return asset;
             }
             catch (Exception e) {
@@ -135,8 +134,6 @@ namespace UnityEngine.AddressableAssets
             GameObject go = EngineHost.CreatePrefabObject(name);
             if (parent != null) go.transform.SetParent(parent, false);
             paths.TryAdd(path, go);
-            if (json.TryGetProperty("localPosition", out JsonElement position))
-                go.transform.localPosition = (Vector3)Read(position, typeof(Vector3), paths);
             var claimed = new HashSet<Component>();
             if (json.TryGetProperty("components", out JsonElement list))
                 foreach (JsonElement entry in list.EnumerateArray()) {
@@ -288,17 +285,6 @@ namespace UnityEngine.AddressableAssets
             var sprite = (Sprite)New(typeof(Sprite));
             sprite.name = name;
             return sprite;
-        }
-
-        /// <summary>Calls a Unity message method (any access, through the type hierarchy) if the type has one.</summary>
-        private static void Call(object target, string method)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType) {
-                MethodInfo info = t.GetMethod(method, Members, null, Type.EmptyTypes, null);
-                if (info == null) continue;
-                info.Invoke(target, null);
-                return;
-            }
         }
 
         /// <summary>A type by full name (nested types with '+' or '.') or by unique short name, in the loaded assemblies.</summary>
