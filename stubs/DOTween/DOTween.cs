@@ -1,11 +1,12 @@
 // Stand-in for DOTween (namespace DG.Tweening): tweens of a transform's position and of sprite / canvas-group
-// alpha, with easing, onComplete and Kill. Tweens advance each frame by Time.deltaTime through an EngineHost ticker.
+// alpha, with easing and onComplete. Tweens advance each frame by Time.deltaTime through an EngineHost ticker.
 using System;
 using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad }
+    /// <summary>The eases the code uses, with DOTween's values.</summary>
+    public enum Ease { Unset, Linear, InOutSine = 4, OutQuad = 6 }
 
     public delegate void TweenCallback();
 
@@ -68,11 +69,7 @@ namespace DG.Tweening
         {
             switch (ease) {
                 case Ease.Linear: return t;
-                case Ease.InSine: return 1 - MathF.Cos(t * MathF.PI / 2);
-                case Ease.OutSine: return MathF.Sin(t * MathF.PI / 2);
                 case Ease.InOutSine: return -(MathF.Cos(MathF.PI * t) - 1) / 2;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - (2 - 2 * t) * (2 - 2 * t) / 2;
                 default: return t * (2 - t); // OutQuad, DOTween's default ease
             }
         }
@@ -96,14 +93,6 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        /// <summary>Stops the tween; with complete = true it first jumps to the end value and fires onComplete.</summary>
-        public static void Kill(this Tween tween, bool complete = false)
-        {
-            if (!tween.active) return;
-            if (complete) tween.Complete();
-            else tween.active = false;
-        }
-
         /// <summary>False once the tween has completed or been killed.</summary>
         public static bool IsActive(this Tween tween) => tween.active;
 

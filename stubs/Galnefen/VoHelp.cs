@@ -47,9 +47,7 @@ namespace Galnefen
 
     public static class PlatformState
     {
+        /// <summary>Never raised here: the screen size is fixed (see Screen).</summary>
         public static event Action onChangeScreenSize;
-
-        /// <summary>Host: the screen (window) size changed.</summary>
-        public static void ChangeScreenSize() => onChangeScreenSize?.Invoke();
     }
 }

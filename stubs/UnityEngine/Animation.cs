@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Animator (triggered states play out over a few frames) and ParticleSystem (play state only).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -20,7 +19,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         const int StateFrames = 10;
-        readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         readonly Action tick;
         int state;
         float elapsed, duration;
@@ -35,8 +33,7 @@ namespace UnityEngine
             return unchecked((int)h);
         }
 
-        public void SetBool(int id, bool value) => bools[id] = value;
-        public bool GetBool(int id) => bools.TryGetValue(id, out var v) && v;
+        public void SetBool(int id, bool value) { }
 
         public void SetTrigger(int id)
         {

@@ -32,7 +32,6 @@ namespace UnityEngine
             {
                 Install();
                 frameCount++;
-                Time.Advance();
                 GUI.BeginFrame();
                 var snapshot = behaviours.ToArray();
                 foreach (var b in snapshot)

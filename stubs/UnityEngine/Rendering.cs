@@ -61,7 +61,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class Renderer : Component
@@ -70,7 +69,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         /// <summary>A blank material is made on first use when none was assigned.</summary>
         public Material material { get => _material ??= new Material(); set => _material = value; }
-        public Material sharedMaterial { get => _material; set => _material = value; }
     }
 
     public class SpriteRenderer : Renderer
@@ -87,13 +85,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-
-        public Material() { }
-        public Material(Material source) : this() { foreach (var kv in source.textures) textures[kv.Key] = kv.Value; }
-
-        public void SetTexture(string name, Texture value) => textures[name] = value;
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
+        public void SetTexture(string name, Texture value) { }
     }
 
     public class Texture : Object
@@ -106,19 +98,12 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; }
-        public RenderTextureFormat format { get; }
-        bool created = true;
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
-        public bool IsCreated() => created;
-        public void Release() => created = false;
+        public void Release() { }
     }
 }

@@ -8,9 +8,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write("log", message);
-        public static void Log(object message, Object context) => Write("log", message);
         public static void LogWarning(object message) => Write("warning", message);
-        public static void LogWarning(object message, Object context) => Write("warning", message);
         public static void LogError(object message) => Write("error", message);
         public static void LogError(object message, Object context) => Write("error", message);
         public static void LogException(Exception exception) => Write("error", exception);
@@ -43,23 +41,8 @@ namespace UnityEngine
     {
         public static float timeScale { get; set; } = 1;
         public static float deltaTime => EngineHost.frameTime * timeScale;
-        public static float unscaledDeltaTime => EngineHost.frameTime;
-        /// <summary>Scaled seconds since the first frame.</summary>
-        public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static int frameCount => EngineHost.frameCount;
 
-        internal static void Advance()
-        {
-            time += deltaTime;
-            unscaledTime += unscaledDeltaTime;
-        }
-
-        internal static void Reset()
-        {
-            timeScale = 1;
-            time = unscaledTime = 0;
-        }
+        internal static void Reset() => timeScale = 1;
     }
 
     public static class Screen

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => calls += call;
         public void RemoveListener(UnityAction call) => calls -= call;
-        public void RemoveAllListeners() => calls = null;
         public void Invoke() => calls?.Invoke();
     }
 }
@@ -59,11 +58,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerExitHandler : IEventSystemHandler
     {
         void OnPointerExit(PointerEventData eventData);
-    }
-
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
     }
 
     public class PointerEventData
