@@ -21,6 +21,7 @@ namespace BeastBreaker.Tests
             .Concat(Data.craftableConsumables.Select(c => (c.displayName, c.craftCost, c.hideUntilUnlockConditions)));
 
         int Price(string name) => Book.First(x => x.name == name).cost;
+        string DetailsName => Menu.Get<Component>("detailsView").Get<TextView>("nameText").text;
 
         /// <summary>Sets the materials and clicks the settlement the party stands on.</summary>
         void OpenShop(int materials)
@@ -58,7 +59,7 @@ namespace BeastBreaker.Tests
             if (full) rvc.stats.consumables[0] = rvc.stats.consumables[1] = Data.craftableConsumables[0];
             OpenShop(materials);
             Assert.True(scene.Select(item));
-            Assert.Equal(item, Menu.Get<Component>("detailsView").Get<TextView>("nameText").text);
+            Assert.Equal(item, DetailsName);
             Assert.Equal(prompt, Prompt);
             scene.Confirm();
             bool crafted = prompt == "craftPrompt";
@@ -99,7 +100,7 @@ namespace BeastBreaker.Tests
             else { Menu.Get<Button>("backgroundButton").onClick.Invoke(); scene.Settle(); }
             Assert.False(Open || scene.isResolving);
             OpenShop(10);
-            Assert.Equal("Ember Essence", Menu.Get<Component>("detailsView").Get<TextView>("nameText").text);
+            Assert.Equal("Ember Essence", DetailsName);
             scene.Confirm();
             Assert.Equal(10 - Price("Ember Essence"), (int)rvc.stats.materials);
         }
@@ -112,7 +113,7 @@ namespace BeastBreaker.Tests
             Craft("Ember Essence");
             int left = 20 - Price("Ember Essence");
             Assert.True(rvc.dialogueController.isPlayingDialogue);
-            for (int i = 0; i < 10 && rvc.dialogueController.isPlayingDialogue; i++) scene.Confirm();
+            Quiet();
             Assert.False(rvc.dialogueController.isPlayingDialogue);
             Assert.Equal(left, (int)rvc.stats.materials);
             scene.Confirm();
