@@ -73,7 +73,10 @@ namespace BeastBreaker.Tests
             Assert.False(view.gameObject.activeSelf);
             Assert.Equal(RegionEndCondition.None, rvc.endCondition);
             Assert.NotEqual(rvc.avatarCoords, rvc.beast.coords);
-            Go(Free(rvc.avatarCoords).First(c => c.coords != rvc.beast.coords).coords);
+            // The nearest empty cell the party can reach: the beast may stand in its only way out.
+            var here = rvc.region.GetCell(rvc.avatarCoords);
+            Go(rvc.region.allCells.Where(c => c.regionObject == null && c != here).OrderBy(c => rvc.region.GetDistance(c.coords, here.coords))
+                .First(c => rvc.region.GetPath(here, c) != null).coords);
             Assert.True(rvc.enabled);
         }
 
