@@ -73,10 +73,8 @@ namespace BeastBreaker.Tests
             Assert.False(view.gameObject.activeSelf);
             Assert.Equal(RegionEndCondition.None, rvc.endCondition);
             Assert.NotEqual(rvc.avatarCoords, rvc.beast.coords);
-            // The nearest empty cell the party can reach: the beast may stand in its only way out.
-            var here = rvc.region.GetCell(rvc.avatarCoords);
-            Go(rvc.region.allCells.Where(c => c.regionObject == null && c != here).OrderBy(c => rvc.region.GetDistance(c.coords, here.coords))
-                .First(c => rvc.region.GetPath(here, c) != null).coords);
+            // The beast may stand in the party's only way out.
+            Go(NearestFree().coords);
             Assert.True(rvc.enabled);
         }
 

@@ -149,7 +149,7 @@ namespace BeastBreaker.Tests
             }
             for (int i = 0; i < 9 && rvc.revealDeck.count > 0; i++)
                 Go(Cell(rvc.beast.coords).neighbors.Where(c => c != Here && c.regionObject == null && region.GetPath(Here, c) != null)
-                    .OrderBy(c => Dist(c, Here)).FirstOrDefault() ?? Here.neighbors.First(c => c.regionObject == null));
+                    .OrderBy(c => Dist(c, Here)).FirstOrDefault() ?? NearestFree());
             Assert.Equal(0, rvc.revealDeck.count);
             var s = rvc.beastStats;
             Assert.Equal(new[] { s.level, s.aggro, s.strength, s.defense }.Select(r => r.ToString()), Values());

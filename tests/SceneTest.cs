@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using BeastBreaker;
 using BeastBreaker.Example;
+using BeastBreaker.Expedition;
 using Galnefen;
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,15 @@ namespace BeastBreaker.Tests
 
         /// <summary>The sounds printed so far, without the "[sound] " prefix.</summary>
         protected List<string> Sounds() => printed.ToString().Split('\n').Where(l => l.StartsWith("[sound] ")).Select(l => l[8..].TrimEnd('\r')).ToList();
+
+        /// <summary>The empty cell nearest the party that it can walk to.</summary>
+        protected RegionCell NearestFree()
+        {
+            var region = scene.rvc.region;
+            var here = region.GetCell(scene.rvc.avatarCoords);
+            return region.allCells.Where(c => c.regionObject == null && c != here).OrderBy(c => region.GetDistance(c.coords, here.coords))
+                .First(c => region.GetPath(here, c) != null);
+        }
 
         void OnTransition(SceneID id, SceneData data) => transitions.Add((id, data));
 
