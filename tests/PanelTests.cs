@@ -174,15 +174,18 @@ namespace BeastBreaker.Tests
             Assert.Equal(buffs.Length, views.Length);
             Assert.All(views, v => Assert.Equal("Unknown", T(v, "label")));
             var pools = All(RegionObjectType.CorruptionPool).Cast<CorruptionPool>().ToList();
-            var seen = pools[0].crystalIndex;
-            Cell(pools[0].coords).SetVisible(true);
+            // A pool with a cell beside it, far from the party and beside no other pool, for the beast (emptied first).
+            var (eaten, next) = pools.SelectMany(p => Cell(p.coords).neighbors.Select(c => (p, c))).First(x => x.c.regionObject != rvc.beast &&
+                Dist(x.c, Here) > 2 && region.GetCellsInRange(x.c.coords, 1).Count(y => y.regionObject is CorruptionPool) == 1);
+            var shown = pools.First(p => p != eaten);
+            var seen = shown.crystalIndex;
+            Cell(shown.coords).SetVisible(true);
             scene.Settle();
             var name = views[seen].Get<TrackingCorruptionPoolView.BuffData[]>("buffData").First(b => b.type == buffs[seen].type).unabsorbedTooltip.details.title;
             Assert.Equal(name, T(views[seen], "label"));
             Assert.Same(rvc.GetBeastBuffSprite(buffs[seen].type), views[seen].Get<Image>("icon").sprite);
             Assert.StartsWith(name + ": ", Tip("CorruptionPool", seen + 1, views[seen]));
-            var (eaten, next) = pools.Skip(1).SelectMany(p => Cell(p.coords).neighbors.Select(c => (p, c))).First(x => x.c.regionObject == null &&
-                Dist(x.c, Here) > 2 && region.GetCellsInRange(x.c.coords, 1).Count(y => y.regionObject is CorruptionPool) == 1);
+            if (next.regionObject != null) region.DestroyObject(next.regionObject);
             region.MoveObject(rvc.beast, next.coords);
             rvc.beast.isFrozen = false;
             Go(FreeNeighbour());
