@@ -120,8 +120,7 @@ namespace BeastBreaker.Tests
             Begin();
             // A line of three cells whose first lets sight through and whose second is free for a blocker.
             Vector3Int Line(Vector3Int t) => Region.neighborDirs.FirstOrDefault(x => Cell(t + x * 3) != null && Cell(t + x * 2).regionObject == null && !(Cell(t + x).regionObject?.blocksSight ?? false));
-            var tower = region.allCells.Where(c => c.regionObject == null && Line(c.coords) != Vector3Int.zero && c.neighbors.Any(n => n.regionObject == null))
-                .OrderBy(c => Dist(c, Here)).First(c => region.GetPath(Here, c) != null);
+            var tower = NearestFree(c => Line(c.coords) != Vector3Int.zero && c.neighbors.Any(n => n.regionObject == null));
             var t = tower.coords;
             var d = Line(t);
             Put(RegionObjectType.Tower, tower);

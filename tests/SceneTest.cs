@@ -36,12 +36,12 @@ namespace BeastBreaker.Tests
         /// <summary>The sounds printed so far, without the "[sound] " prefix.</summary>
         protected List<string> Sounds() => printed.ToString().Split('\n').Where(l => l.StartsWith("[sound] ")).Select(l => l[8..].TrimEnd('\r')).ToList();
 
-        /// <summary>The empty cell nearest the party that it can walk to.</summary>
-        protected RegionCell NearestFree()
+        /// <summary>The empty cell nearest the party that it can walk to (and that passes the filter, if given).</summary>
+        protected RegionCell NearestFree(Func<RegionCell, bool> filter = null)
         {
             var region = scene.rvc.region;
             var here = region.GetCell(scene.rvc.avatarCoords);
-            return region.allCells.Where(c => c.regionObject == null && c != here).OrderBy(c => region.GetDistance(c.coords, here.coords))
+            return region.allCells.Where(c => c.regionObject == null && c != here && (filter?.Invoke(c) ?? true)).OrderBy(c => region.GetDistance(c.coords, here.coords))
                 .First(c => region.GetPath(here, c) != null);
         }
 
