@@ -205,9 +205,10 @@ namespace BeastBreaker.Tests
         {
             Start("Thornwood Edge");
             var start = rvc.beast.coords;
-            var pool = region.GetClosestObject(start, RegionObjectType.CorruptionPool);
-            var first = region.GetPath(Cell(start), Cell(pool.coords), null, beastAvoids)[1].coords;
-            var second = region.GetPath(Cell(first), Cell(pool.coords), null, beastAvoids)[1].coords;
+            Vector3Int Step(Vector3Int from) =>
+                region.GetPath(Cell(from), Cell(region.GetClosestObject(from, RegionObjectType.CorruptionPool, RegionObjectType.Lure).coords), null, beastAvoids)[1].coords;
+            var first = Step(start);
+            var second = Step(first);
             rvc.beast.speed = speed;
             rvc.beast.isFrozen = frozen;
             scene.Click(Around(rvc.avatarCoords).First(c => c.regionObject == null && c.coords != first && c.coords != second).coords);
