@@ -147,6 +147,10 @@ namespace BeastBreaker.Tests
                 Assert.All(slots, s => Assert.Equal("Unknown", T(s, "label")));
                 Assert.StartsWith("Unknown: ", Tip("strengthView", slots[0]));
             }
+            // In a corner every cell beside the beast may hold an object: empty the nearest one the party can reach.
+            var around = Cell(rvc.beast.coords).neighbors;
+            if (!around.Any(c => c.regionObject == null && region.GetPath(Here, c) != null))
+                region.DestroyObject(around.Where(c => region.GetPath(Here, c, x => x.coords == c.coords || !x.blocksPath) != null).OrderBy(c => Dist(c, Here)).First().regionObject);
             for (int i = 0; i < 9 && rvc.revealDeck.count > 0; i++)
                 Go(Cell(rvc.beast.coords).neighbors.Where(c => c != Here && c.regionObject == null && region.GetPath(Here, c) != null)
                     .OrderBy(c => Dist(c, Here)).FirstOrDefault() ?? NearestFree());
