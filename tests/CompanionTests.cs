@@ -46,8 +46,8 @@ namespace BeastBreaker.Tests
             Quiet();
         }
 
-        /// <summary>A free cell at distance d from the party that the party can walk to.</summary>
-        RegionCell Free(int d = 2) => region.allCells.First(c => Dist(c, Here) == d && c.regionObject == null &&
+        /// <summary>The nearest free cell at distance d or more from the party that the party can walk to.</summary>
+        RegionCell Free(int d = 2) => region.allCells.OrderBy(c => Dist(c, Here)).First(c => Dist(c, Here) >= d && c.regionObject == null &&
             Dist(c, Cell(rvc.beast.coords)) > 1 && region.GetPath(Here, c) != null);
 
         RegionObject Put(RegionObjectType type, RegionCell cell)
