@@ -28,6 +28,10 @@ namespace BeastBreaker.Tests
         List<RegionObject> All(RegionObjectType t) => region.GetAllObjectsOfType(t);
         string Tile() => rvc.tileInfoView.Get<TextView>("nameLabel").text;
 
+        /// <summary>The beast's next cell from the given one, toward the pool or lure closest to it, as Beast.Move picks it.</summary>
+        Vector3Int BeastStep(Vector3Int from) =>
+            region.GetPath(Cell(from), Cell(region.GetClosestObject(from, RegionObjectType.CorruptionPool, RegionObjectType.Lure).coords), null, beastAvoids)[1].coords;
+
         // Two cells next to the settlement and each other, and the cell beyond both (emptied).
         (Vector3Int d1, Vector3Int d2, Vector3Int far) Triple()
         {
@@ -154,8 +158,7 @@ namespace BeastBreaker.Tests
         {
             Start();
             var start = rvc.beast.coords;
-            var pool = region.GetClosestObject(start, RegionObjectType.CorruptionPool, RegionObjectType.Lure);
-            var next = region.GetPath(Cell(start), Cell(pool.coords), null, beastAvoids)[1].coords;
+            var next = BeastStep(start);
             var to = Around(rvc.avatarCoords).First(c => c.regionObject == null && c.coords != next).coords;
             scene.Click(to);
             Assert.Equal(next, rvc.beast.coords);
@@ -205,10 +208,8 @@ namespace BeastBreaker.Tests
         {
             Start("Thornwood Edge");
             var start = rvc.beast.coords;
-            Vector3Int Step(Vector3Int from) =>
-                region.GetPath(Cell(from), Cell(region.GetClosestObject(from, RegionObjectType.CorruptionPool, RegionObjectType.Lure).coords), null, beastAvoids)[1].coords;
-            var first = Step(start);
-            var second = Step(first);
+            var first = BeastStep(start);
+            var second = BeastStep(first);
             rvc.beast.speed = speed;
             rvc.beast.isFrozen = frozen;
             scene.Click(Around(rvc.avatarCoords).First(c => c.regionObject == null && c.coords != first && c.coords != second).coords);
