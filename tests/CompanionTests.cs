@@ -47,8 +47,7 @@ namespace BeastBreaker.Tests
         }
 
         /// <summary>The nearest free cell at distance d or more from the party that the party can walk to.</summary>
-        RegionCell Free(int d = 2) => region.allCells.OrderBy(c => Dist(c, Here)).First(c => Dist(c, Here) >= d && c.regionObject == null &&
-            Dist(c, Cell(rvc.beast.coords)) > 1 && region.GetPath(Here, c) != null);
+        RegionCell Free(int d = 2) => NearestFree(c => Dist(c, Here) >= d && Dist(c, Cell(rvc.beast.coords)) > 1);
 
         RegionObject Put(RegionObjectType type, RegionCell cell)
         {

@@ -100,8 +100,7 @@ namespace BeastBreaker.Tests
             Assert.Empty(Object.FindObjectsOfType<Granny>());
             var region = rvc.region;
             var here = region.GetCell(rvc.avatarCoords);
-            var cell = region.allCells.OrderBy(c => region.GetDistance(c.coords, here.coords)).First(c => region.GetDistance(c.coords, here.coords) >= 3 && !c.isVisible &&
-                c.regionObject == null && region.GetPath(here, c) != null);
+            var cell = NearestFree(c => region.GetDistance(c.coords, here.coords) >= 3 && !c.isVisible);
             scene.Press("Jonquil");
             scene.Click(cell.coords);
             Talk();

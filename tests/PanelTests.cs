@@ -152,7 +152,7 @@ namespace BeastBreaker.Tests
             if (!around.Any(c => c.regionObject == null && region.GetPath(Here, c) != null))
                 region.DestroyObject(around.Where(c => region.GetPath(Here, c, x => x.coords == c.coords || !x.blocksPath) != null).OrderBy(c => Dist(c, Here)).First().regionObject);
             for (int i = 0; i < 9 && rvc.revealDeck.count > 0; i++)
-                Go(Cell(rvc.beast.coords).neighbors.Where(c => c != Here && c.regionObject == null && region.GetPath(Here, c) != null)
+                Go(around.Where(c => c != Here && c.regionObject == null && region.GetPath(Here, c) != null)
                     .OrderBy(c => Dist(c, Here)).FirstOrDefault() ?? NearestFree());
             Assert.Equal(0, rvc.revealDeck.count);
             var s = rvc.beastStats;
