@@ -152,6 +152,7 @@ namespace BeastBreaker.Tests
             Assert.Null(rvc.onClickCoords);
             Assert.False(rvc.chosenCompanions[0].wasUsed);
             Assert.Equal(party, rvc.avatarCoords);
+            Assert.Equal(party, rvc.chosenCompanions[0].coords);
             Assert.True(scene.Press(name));
         }
 

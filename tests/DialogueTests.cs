@@ -128,7 +128,7 @@ namespace BeastBreaker.Tests
         {
             StartRegion("tutorial1", "Tutorial Glade", companions: new[] { "alchemilla" });
             Assert.Empty(overlays);
-            for (int i = 0; i < 12 && rvc.endCondition == RegionEndCondition.None; i++) Go(2 - i % 2, i % 2, -2);
+            for (int i = 0; i < 12 && rvc.endCondition == RegionEndCondition.None; i++) Go(2 - i % 2, -2, i % 2);
             Assert.Equal(RegionEndCondition.SettlementDestroyed, rvc.endCondition);
             Assert.Equal("Granny: The camp... we were too slow.", line);
             Assert.Equal("alchemilla-region-complete", Held(CompanionId.Alchemilla));

@@ -56,7 +56,7 @@ namespace BeastBreaker.Tests
             Start();
             var generator = SceneSetup.Load<GameObject>("prefab/generator/forest").GetComponent<DefaultRegionGenerator>();
             foreach (var rule in generator.objects)
-                Assert.InRange(region.GetObjectCount(rule.type), rule.minCount, Math.Max(rule.minCount, rule.maxCount - 1));
+                Assert.InRange(region.GetObjectCount(rule.type), rule.minCount, rule.maxCount);
             foreach (var cell in region.allCells.Where(c => c.regionObject != null))
                 foreach (var rule in cell.regionObject.relationships)
                     Assert.DoesNotContain(region.GetCellsInRange(cell.coords, rule.minDist - 1),
@@ -308,6 +308,16 @@ namespace BeastBreaker.Tests
             var path = r.GetPath(r.GetCell(new(0, -1, 1)), r.GetCell(new(0, 1, -1)), null, avoid ? new[] { typeof(Settlement) } : new Type[0]);
             Assert.Equal(length, path?.Count ?? 0);
             Assert.True(path == null || path.Zip(path.Skip(1), (a, b) => r.GetDistance(a.coords, b.coords)).All(d => d == 1));
+        }
+
+        [Fact]
+        public void PathsAroundAWallAreShortest()
+        {
+            Start();
+            var r = new Region(3);
+            Run(r.SpawnAllObjects());
+            foreach (var c in new Vector3Int[] { new(0, 0, 0), new(1, 0, -1), new(-1, 0, 1), new(2, 0, -2) }) r.SpawnObject(rvc.objectPrefabs[RegionObjectType.Obstacle2], c);
+            Assert.Equal(6, r.GetPath(r.GetCell(new(-3, 1, 2)), r.GetCell(new(2, -1, -1))).Count);
         }
 
         [Fact]

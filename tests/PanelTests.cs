@@ -91,6 +91,17 @@ namespace BeastBreaker.Tests
             Assert.Same(Stats.localRecipesButton, Group.selectedToggle);
         }
 
+        [Fact]
+        public void SettingTheRegionAgainOpensTheRecipesOncePerPress()
+        {
+            Begin();
+            Stats.SetRegion(region);
+            int opened = 0;
+            rvc.recipesViewController.onOpened += () => opened++;
+            Assert.True(scene.Press("localRecipesButton"));
+            Assert.Equal(1, opened);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -167,6 +178,21 @@ namespace BeastBreaker.Tests
                 Assert.Equal(title, T(slots[i], "label"));
                 Assert.StartsWith(title + ": ", Tip(names[i], slots[i]));
             }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void BeastStatsSetAgainAfterRevealAllStartUnknown(bool conditions)
+        {
+            Begin(conditions: conditions);
+            var traits = rvc.beastStatsView;
+            traits.RevealAll();
+            Assert.Equal(rvc.beastStats.level.ToString(), traits.Get<ResourceView>("lvlView").text);
+            traits.SetBeastStats(rvc.beastIdentity.displayName, rvc.beastStats, rvc.beastIdentity.element);
+            Assert.Equal("?", traits.Get<ResourceView>("lvlView").text);
+            if (conditions)
+                Assert.All(new[] { "strengthView", "weaknessView" }, f => Assert.Equal("Unknown", T(traits.Get<TrackingBeastTraitView>(f), "label")));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using BeastBreaker.Expedition;
 using Xunit;
 
@@ -23,8 +24,28 @@ namespace BeastBreaker.Tests
                 Assert.Equal(near || cell.regionObject != null && cell.regionObject.alwaysVisible, cell.isVisible);
                 Assert.Equal(near, cell.wasVisible);
                 Assert.NotNull(rvc.view.GetViewForCell(cell));
+                if (cell.regionObject != null && cell.regionObject.fogSprite != null)
+                    Assert.Equal(!cell.isVisible, cell.regionObject.fogSprite.gameObject.activeSelf);
             }
             Assert.Equal(rvc.view.CoordsToWorld(rvc.avatarCoords), rvc.party.transform.localPosition);
+        }
+
+        [Fact]
+        public void ACellViewBoundAgainWhileInactiveCoversTheNewCellAndWaitsForEnable()
+        {
+            StartRegion("forest", "Mossy Hollow");
+            var rvc = scene.rvc;
+            var hidden = rvc.region.allCells.Where(c => !c.isVisible).ToArray();
+            var view = rvc.view.GetViewForCell(hidden[0]);
+            hidden[0].SetVisible(true);
+            EngineHost.Step(60);
+            Assert.False(view.fogOfWar.gameObject.activeSelf || view.unexplored.gameObject.activeSelf);
+            view.gameObject.SetActive(false);
+            view.SetCell(hidden[1], rvc.view);
+            Assert.All(new[] { view.fogOfWar, view.unexplored }, s => Assert.True(s.gameObject.activeSelf && s.color.a == 1));
+            hidden[1].SetVisible(true);
+            scene.Settle();
+            Assert.DoesNotContain("Coroutine couldn't be started", printed.ToString());
         }
     }
 }

@@ -191,5 +191,17 @@ namespace BeastBreaker.Tests
             Assert.True(scene.Press("backButton"));
             FightToBattle();
         }
+
+        [Fact]
+        public void ConditionsTutorialASecondRevealDuringTheReconDialogueMovesOnOnce()
+        {
+            StartRegion("tutorial2", "Tutorial Ridge", "conditions-tutorial");
+            Talk();
+            Go(2, -1, -1);
+            _ = rvc.PerformRecon(rvc.avatarCoords);
+            Talk();
+            Go(2, 0, -2);
+            Assert.Equal(new[] { "Granny: Craft a consumable first!", "Granny: Craft a consumable here." }, Talk());
+        }
     }
 }

@@ -24,12 +24,12 @@ namespace BeastBreaker.Companions
 
         public override async Task OnClickCoords(Region region, Vector3Int targetCoords)
         {
-            // Coords are set to the target before acting, so OnAvatarLeaveCell hides the cell that
-            // was revealed; this companion never walks there.
-            coords = targetCoords;
             RegionCell cell = region.GetCell(targetCoords);
             if (cell.lastVisibleObj != null && cell.lastVisibleObj.type == RegionObjectType.CorruptionPool)
             {
+                // Coords are set to the target before acting, so OnAvatarLeaveCell hides the cell
+                // that was revealed; this companion never walks there.
+                coords = targetCoords;
                 await cell.SetVisible(true);
                 // The pool may have vanished since it was last seen; that case stamps "Too late!".
                 if (cell.regionObject != null && cell.regionObject.type == RegionObjectType.CorruptionPool)

@@ -45,6 +45,10 @@ namespace BeastBreaker.Expedition
 
         public void ShowCompanion(Companion companion)
         {
+            if (this.companion != null)
+            {
+                this.companion.onScriptChanged -= OnScriptChanged;
+            }
             this.companion = companion;
             nameStringEvent.localizedString = companion.displayName;
             abilityStringEvent.localizedString = companion.abilityName;

@@ -63,9 +63,9 @@ namespace BeastBreaker.Expedition
             var tasks = new List<Task>();
             foreach (var obj in objects)
             {
-                // Integer Range excludes its maximum, so minCount 1 and maxCount 3 gives 1 or 2,
-                // and equal min and max gives exactly min.
-                var target = UnityEngine.Random.Range(obj.minCount, obj.maxCount);
+                // Integer Range excludes its maximum, so one is added: minCount 1 and maxCount 3
+                // gives 1, 2 or 3.
+                var target = UnityEngine.Random.Range(obj.minCount, obj.maxCount + 1);
                 for (int i = 0; i < target; i++)
                 {
                     var objectPrefab = VoSingleton<RegionViewController>.I.objectPrefabs[obj.type];

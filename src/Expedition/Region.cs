@@ -335,13 +335,11 @@ namespace BeastBreaker.Expedition {
                         continue;
                     }
 
-                    float tentativeGScore =
-                            gScore[current] -
-                            1; // Multiplied by -1 as our w function returns higher value for better path.
+                    float tentativeGScore = gScore[current] + 1;
 
                     if (!openSet.Contains(neighbor)) {
                         openSet.Add(neighbor);
-                    } else if (tentativeGScore < gScore[neighbor]) {
+                    } else if (tentativeGScore >= gScore[neighbor]) {
                         continue;
                     }
 
@@ -377,10 +375,10 @@ namespace BeastBreaker.Expedition {
         }
 
         /// <summary>
-        /// Squared pixel distance between the two cells.
+        /// Pixel distance between the two cells.
         /// </summary>
         private float GetHeuristicEstimate(RegionCell a, RegionCell b) {
-            return (a.GetPixelPosition() - b.GetPixelPosition()).sqrMagnitude;
+            return (a.GetPixelPosition() - b.GetPixelPosition()).magnitude;
         }
     }
 }

@@ -62,18 +62,25 @@ namespace BeastBreaker.Expedition {
             bool explored = cell.wasVisible || alwaysVisible;
             bool unfogged = cell.isVisible && explored;
 
+            // Fades left running by an earlier cell stop, and both covers start opaque again.
+            StopAllCoroutines();
+            unexplored.color = unexplored.color.HardAlpha(1);
+            fogOfWar.color = fogOfWar.color.HardAlpha(explored ? 0.6f : 1);
             unexplored.gameObject.SetActive(!explored);
             fogOfWar.gameObject.SetActive(!unfogged);
 
             objectView.SetObject(cell.isVisible ? cell.regionObject : null);
             if (cell.regionObject != null) {
-                cell.regionObject.SetIsInFog(false);
+                cell.regionObject.SetIsInFog(!cell.isVisible);
             }
 
             wasExplored = explored;
             wasUnfogged = unfogged;
 
-            StartListeners();
+            // A disabled view subscribes in OnEnable instead.
+            if (isActiveAndEnabled) {
+                StartListeners();
+            }
         }
 
         private void StartListeners() {

@@ -48,6 +48,8 @@ namespace BeastBreaker.Expedition
             if (this.region != null)
             {
                 this.region.stats.onUpdateItems -= UpdateItems;
+                localRecipesButton.onConfirm -= OnOpenLocalRecipes;
+                equipmentButton.onConfirm -= OnOpenEquipment;
             }
 
             this.region = region;
@@ -62,7 +64,7 @@ namespace BeastBreaker.Expedition
                     materialIcon.sprite = asset;
                 }, AssetGroup.Climate, $"{VoSingleton<RegionViewController>.I.expeditionData.biome.name} biome material icon for region stats");
             
-            // These handlers are added on every SetRegion call and never removed.
+            // Removed above when a region was set before, so each press opens its menu once.
             localRecipesButton.onConfirm += OnOpenLocalRecipes;
             equipmentButton.onConfirm += OnOpenEquipment;
             UpdateItems();

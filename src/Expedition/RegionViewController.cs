@@ -148,7 +148,8 @@ namespace BeastBreaker.Expedition {
             // is a tutorial and the quest unlocks them).
             bool areAllBeastConditionsAvailable = GlobalGameData.I.avatarData.unlockedConditions || hasTutorial && expeditionData.quest.unlockConditions;
 
-            if (hasTutorial) {
+            // Only the first attempt instantiates the tutorial; a retry keeps that one.
+            if (hasTutorial && numAttempts == 0) {
                 await AssetManager.I.Instantiate<TutorialController>(expeditionData.quest.trackingTutorial, AssetGroup.Tracking);
             }
 

@@ -35,13 +35,11 @@ namespace BeastBreaker.Expedition
         public void SetData(TooltipData tooltip)
         {
             tooltipData = tooltip;
-            // With a null tooltip the view is left unchanged; SetRevealed would throw, since it
-            // reads tooltipData's short name.
+            // With a null tooltip the view is left unchanged.
             if (tooltip != null)
             {
-                // Keeps the previous revealed state, so a slot that was revealed stays revealed
-                // when new data is assigned.
-                SetRevealed(isRevealed);
+                // New data starts unknown, even on a slot that was revealed for another beast.
+                SetRevealed(false);
             }
         }
 
@@ -49,7 +47,7 @@ namespace BeastBreaker.Expedition
         {
             this.isRevealed = isRevealed;
             revealedBg.enabled = isRevealed;
-            label.SetString(isRevealed ? revealedString : unknownString, tooltipData.GetShortName());
+            label.SetString(isRevealed ? revealedString : unknownString, tooltipData?.GetShortName());
         }
 
         protected override TooltipDetail GetTooltipDetails()

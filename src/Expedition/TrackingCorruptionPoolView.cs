@@ -80,6 +80,14 @@ namespace BeastBreaker.Expedition
             UpdateDisplay(buff);
         }
 
+        private void OnDestroy()
+        {
+            if (region != null)
+            {
+                region.stats.onUpdateBuff -= UpdateDisplay;
+            }
+        }
+
         private void UpdateDisplay(RegionStats.BeastBuff buff)
         {
             // The event fires for every buff in the region; only the buff this view was given is

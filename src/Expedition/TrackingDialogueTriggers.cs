@@ -40,6 +40,10 @@ namespace BeastBreaker.Expedition
                 }
             }
             controller.stats.materials.onGain -= OnGainMaterials;
+            if (controller.beast != null)
+            {
+                controller.beast.onBecameVisible -= OnBeastRevealed;
+            }
 
             if (GlobalGameData.isValid && GlobalGameData.I.dialogueManager != null)
             {

@@ -31,6 +31,7 @@ namespace BeastBreaker.Expedition
 
             // The icon sprite is set and shown only once loading finishes, so the slot stays blank
             // until then.
+            icon.enabled = false;
             AssetManager.I.Load(essenceData.icon, (Sprite asset) =>
             {
                 icon.sprite = asset;

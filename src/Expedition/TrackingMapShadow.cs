@@ -49,9 +49,10 @@ namespace BeastBreaker.Expedition
 
         private void DeallocateRenderTexture()
         {
-            // Releases the GPU memory; the shadow camera's target is then cleared when the camera
-            // still exists.
+            // Releases the GPU memory and destroys the texture; the shadow camera's target is then
+            // cleared when the camera still exists.
             renderTexture.Release();
+            Destroy(renderTexture);
             renderTexture = null;
             if (shadowCamera != null)
             {

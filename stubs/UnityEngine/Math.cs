@@ -12,6 +12,7 @@ namespace UnityEngine
         public static Vector2 zero => new Vector2(0, 0);
 
         public float sqrMagnitude => x * x + y * y;
+        public float magnitude => MathF.Sqrt(sqrMagnitude);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);

@@ -40,6 +40,7 @@ namespace BeastBreaker.DebugTools.Tools
                 // The prefab is loaded into the Region asset group, so it belongs to this region's
                 // loaded assets.
                 Companion companion = await AssetManager.I.Instantiate<Companion>(companions[newChoice].trackingPrefab, AssetGroup.Region, $"tracking prefab for companion \"{companions[newChoice].name}\"");
+                Addressables.Release(request);
                 await Await.Until(() => companion.character != null);
                 Companion old = RegionViewController.I.chosenCompanions[choice];
                 RegionViewController.I.party.RemoveCharacter(old.character);

@@ -107,11 +107,12 @@ namespace BeastBreaker.Expedition.Tutorials
         }
 
         /// <summary>
-        /// Fires on any reveal; goes to phase 2 after the recon dialogue ends. OnEnd unsubscribes
-        /// first, so later reveals don't advance again.
+        /// Fires on the first reveal; goes to phase 2 after the recon dialogue ends. It unsubscribes
+        /// first, so reveals during the dialogue don't advance again.
         /// </summary>
         private async void OnTraitRevealed(RegionViewController.RevealDetail revealDetail)
         {
+            RegionViewController.I.onBeastTraitRevealed -= OnTraitRevealed;
             RegionViewController.I.revealDeck.Add(RegionViewController.RevealDetail.Element, 1);
             await ShowConvo(reconDialogue);
             NextPhase();
