@@ -193,6 +193,28 @@ namespace BeastBreaker.Tests
         }
 
         [Fact]
+        public void AGenerationRetryKeepsASingleTutorial()
+        {
+            // A forest generator that may place no beast, so some first attempts are retried.
+            var beastRule = BeastBreaker.Example.SceneSetup.Load<GameObject>("prefab/generator/forest").GetComponent<DefaultRegionGenerator>().objects.Single(o => o.type == RegionObjectType.Beast);
+            beastRule.minCount = 0;
+            try
+            {
+                for (int i = 0; i < 30 && !printed.ToString().Contains("Retrying"); i++)
+                {
+                    EngineHost.Reset();
+                    StartRegion("forest", "Ridge " + i, "conditions-tutorial");
+                }
+                Assert.Contains("Map generation failed. Retrying...", printed.ToString());
+                Assert.Single(Object.FindObjectsOfType<BeastBreaker.Shared.Tutorial.TutorialController>());
+            }
+            finally
+            {
+                beastRule.minCount = 1;
+            }
+        }
+
+        [Fact]
         public void ConditionsTutorialASecondRevealDuringTheReconDialogueMovesOnOnce()
         {
             StartRegion("tutorial2", "Tutorial Ridge", "conditions-tutorial");
