@@ -62,7 +62,8 @@ namespace BeastBreaker.Expedition {
             bool explored = cell.wasVisible || alwaysVisible;
             bool unfogged = cell.isVisible && explored;
 
-            // Fades left running by an earlier cell stop, and both covers start opaque again.
+            // Fades left running for an earlier cell stop. The covers take this cell's alpha: opaque,
+            // or the partly transparent fog over an explored cell.
             StopAllCoroutines();
             unexplored.color = unexplored.color.HardAlpha(1);
             fogOfWar.color = fogOfWar.color.HardAlpha(explored ? 0.6f : 1);
