@@ -101,8 +101,7 @@ namespace BeastBreaker.Tests
             StartRegion("forest", "Old Root Clearing", companions: new[] { "granny", "alchemilla" });
             while (rvc.dialogueController.isPlayingDialogue) scene.Confirm();
             var from = rvc.avatarCoords;
-            var to = region.GetCellsInRange(from, 2).Select(c => c.coords)
-                .First(c => region.GetDistance(c, from) == 2 && Cell(c).regionObject == null && region.GetDistance(c, rvc.beast.coords) > 1);
+            var to = NearestFree(c => region.GetDistance(c.coords, from) >= 2 && region.GetDistance(c.coords, rvc.beast.coords) > 1).coords;
             var characters = rvc.party.GetComponentsInChildren<TrackingCharacter>().ToList();
             Assert.Equal(3, characters.Count);
             var starts = characters.Select(c => c.transform.position).ToList();
