@@ -1,6 +1,6 @@
 using System.Linq;
-using UnityEngine;
 using BeastBreaker.Expedition;
+using UnityEngine;
 using Xunit;
 
 namespace BeastBreaker.Tests
