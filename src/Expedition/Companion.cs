@@ -106,7 +106,7 @@ namespace BeastBreaker.Expedition
 
         protected Task TravelTo(List<RegionCell> path, bool targetCellCenter = false)
         {
-            return character.party.TravelToPosition(character, path, VoSingleton<RegionViewController>.I.expeditionData.biome.trackingMoveSound, targetCellCenter);
+            return character.party.TravelToPosition(character, path, RegionViewController.I.expeditionData.biome.trackingMoveSound, targetCellCenter);
         }
 
         /// <summary>

@@ -82,7 +82,7 @@ namespace BeastBreaker.Expedition
         {
             if (companion.dialogueScript != null)
             {
-                VoSingleton<RegionViewController>.I.dialogueController.PlayDialogue(new[] { companion.dialogueScript });
+                RegionViewController.I.dialogueController.PlayDialogue(new[] { companion.dialogueScript });
                 (speechBubble.group as ToggleButtonGroup).LoseFocus(true);
                 // Clearing the script hides the bubble, so each dialogue is played only once.
                 companion.SetDialogueScript(null);

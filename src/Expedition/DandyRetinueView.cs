@@ -51,7 +51,7 @@ namespace Expedition
             for (var i = 1; i < path.Count; i++)
             {
                 var cell = path[i];
-                var cellPosition = VoSingleton<RegionViewController>.I.view
+                var cellPosition = RegionViewController.I.view
                     .GetViewForCell(cell).transform.position;
                 character.SetIsRunning(true, true);
 

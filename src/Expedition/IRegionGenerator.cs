@@ -68,7 +68,7 @@ namespace BeastBreaker.Expedition
                 var target = UnityEngine.Random.Range(obj.minCount, obj.maxCount + 1);
                 for (int i = 0; i < target; i++)
                 {
-                    var objectPrefab = VoSingleton<RegionViewController>.I.objectPrefabs[obj.type];
+                    var objectPrefab = RegionViewController.I.objectPrefabs[obj.type];
                     // Only cells the prefab accepts in the current region can be picked, so
                     // earlier placements limit later ones.
                     var candidate = region.allCells.PickRandom(c => objectPrefab.IsValidCell(c, region));

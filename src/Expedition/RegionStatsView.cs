@@ -58,11 +58,11 @@ namespace BeastBreaker.Expedition
             materialView.SetResource(region.stats.materials);
             // Loads the material icon for the current biome; the sprite is assigned when the load
             // finishes.
-            AssetManager.I.Load<Sprite>(VoSingleton<RegionViewController>.I.expeditionData.biome.trackingData.materialsIcon,
+            AssetManager.I.Load<Sprite>(RegionViewController.I.expeditionData.biome.trackingData.materialsIcon,
                 asset =>
                 {
                     materialIcon.sprite = asset;
-                }, AssetGroup.Climate, $"{VoSingleton<RegionViewController>.I.expeditionData.biome.name} biome material icon for region stats");
+                }, AssetGroup.Climate, $"{RegionViewController.I.expeditionData.biome.name} biome material icon for region stats");
             
             // Removed above when a region was set before, so each press opens its menu once.
             localRecipesButton.onConfirm += OnOpenLocalRecipes;
@@ -82,7 +82,7 @@ namespace BeastBreaker.Expedition
                 // The last slot is shown only when a Mallow companion was chosen.
                 if (i == consumableViews.Length - 1)
                 {
-                    var enableLastCons = VoSingleton<RegionViewController>.I.chosenCompanions.Any(x => x is Mallow);
+                    var enableLastCons = RegionViewController.I.chosenCompanions.Any(x => x is Mallow);
                     consumableViews[i].gameObject.SetActive(enableLastCons);
                 }
             }
@@ -99,9 +99,9 @@ namespace BeastBreaker.Expedition
                 buttonGroup.LoseFocus(true);
             }
             
-            await VoSingleton<RegionViewController>.I.recipesViewController.Show(VoSingleton<RegionViewController>.I.isOnSettlement, false);
+            await RegionViewController.I.recipesViewController.Show(RegionViewController.I.isOnSettlement, false);
             // Waits until the recipes view reports it is no longer ready, meaning it has closed.
-            await UnityAsync.Await.Until(() => !VoSingleton<RegionViewController>.I.recipesViewController.isReady);
+            await UnityAsync.Await.Until(() => !RegionViewController.I.recipesViewController.isReady);
             
             // Focus returns to the button only if the group had focus before, so mouse users keep
             // their state.

@@ -26,17 +26,17 @@ namespace BeastBreaker.Expedition
             ritualLocationView.SetActive(false);
             performButton.onConfirm += OnPerformRitualClicked;
             RefreshVisibility(false);
-            VoSingleton<RegionViewController>.I.onAvatarEnterCell += OnAvatarEnterCell;
-            VoSingleton<RegionViewController>.I.onAvatarLeaveCell += OnAvatarLeaveCell;
+            RegionViewController.I.onAvatarEnterCell += OnAvatarEnterCell;
+            RegionViewController.I.onAvatarLeaveCell += OnAvatarLeaveCell;
         }
 
         private void OnDestroy()
         {
             performButton.onConfirm -= OnPerformRitualClicked;
-            if (VoSingleton<RegionViewController>.I != null)
+            if (RegionViewController.I != null)
             {
-                VoSingleton<RegionViewController>.I.onAvatarEnterCell -= OnAvatarEnterCell;
-                VoSingleton<RegionViewController>.I.onAvatarLeaveCell -= OnAvatarLeaveCell;
+                RegionViewController.I.onAvatarEnterCell -= OnAvatarEnterCell;
+                RegionViewController.I.onAvatarLeaveCell -= OnAvatarLeaveCell;
             }
         }
 
@@ -56,7 +56,7 @@ namespace BeastBreaker.Expedition
         /// </summary>
         private void RefreshVisibility(bool isEntering)
         {
-            var currentCoords = VoSingleton<RegionViewController>.I.avatarCoords;
+            var currentCoords = RegionViewController.I.avatarCoords;
             
             var isSameCoords = ritualCell != null && ritualCell.coords == currentCoords;
 
@@ -70,8 +70,8 @@ namespace BeastBreaker.Expedition
             }
             else if (ritualCell != null && isEntering)
             {
-                var region = VoSingleton<RegionViewController>.I.region;
-                var regionViewController = VoSingleton<RegionViewController>.I;
+                var region = RegionViewController.I.region;
+                var regionViewController = RegionViewController.I;
                 var avatarCoords = regionViewController.avatarCoords;
                 // Three hex axes, each as a pair of opposite cube-coordinate steps; for example,
                 // down+forward is (0,-1,1) and its opposite is (0,1,-1).
@@ -132,7 +132,7 @@ namespace BeastBreaker.Expedition
         /// </summary>
         private void OnPerformRitualClicked()
         {
-            var currentRegion = VoSingleton<RegionViewController>.I.region;
+            var currentRegion = RegionViewController.I.region;
             currentRegion.stats.essence = arcaneEssence;
             currentRegion.stats.onUpdateItems?.Invoke();
             ritualCell = null;
@@ -147,7 +147,7 @@ namespace BeastBreaker.Expedition
         public void SpawnRitualLocation(RegionCell cell)
         {
             ritualCell = cell;
-            ritualLocationView.transform.position = VoSingleton<RegionViewController>.I.view.GetViewForCell(cell).transform.position;
+            ritualLocationView.transform.position = RegionViewController.I.view.GetViewForCell(cell).transform.position;
         }
     }
 }

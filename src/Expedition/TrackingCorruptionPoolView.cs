@@ -105,7 +105,7 @@ namespace BeastBreaker.Expedition
             else
             {
                 label.SetString(GetTooltip(buff).GetShortName());
-                icon.sprite = buff.isUnknown ? iconSpriteUnknown : VoSingleton<RegionViewController>.I.GetBeastBuffSprite(buff.type);
+                icon.sprite = buff.isUnknown ? iconSpriteUnknown : RegionViewController.I.GetBeastBuffSprite(buff.type);
                 absorbedObject.SetActive(buff.wasActivated);
                 // The local flag makes the pop play only once, on the first update in which the
                 // buff is activated.

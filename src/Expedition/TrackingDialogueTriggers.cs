@@ -61,7 +61,7 @@ namespace BeastBreaker.Expedition
             // Every access point is disabled first, so only companions present in this region keep
             // one.
             GlobalGameData.I.dialogueManager.DisableAllAccessPoints();
-            foreach (var companion in VoSingleton<RegionViewController>.I.companions.companions)
+            foreach (var companion in RegionViewController.I.companions.companions)
             {
                 GlobalGameData.I.dialogueManager.EnableAccessPoint(companion.id);
             }
@@ -135,7 +135,7 @@ namespace BeastBreaker.Expedition
         /// </summary>
         public async Task PlayDialogue(bool withBiomeBackground, params AssetReferenceDialogueData[] dialogues)
         {
-            VoSingleton<RegionViewController>.I.HideTileHighlight();
+            RegionViewController.I.HideTileHighlight();
             isPlayingDialogue = true;
             var assetGroup = AssetGroup.DialogueOverlay;
             var overlay = UnityEngine.Object.Instantiate(await AssetManager.I.Load<GameObject>(dialogueOverlay, assetGroup, "dialogue overlay")).GetComponent<DialogueOverlayController>();

@@ -38,7 +38,7 @@ namespace BeastBreaker.Expedition
 
             hasClickedReturnHome = true;
             // The current expedition data is passed along to the settlement scene.
-            BBToolbox.I.sceneTransitioner.TransitionToScene(SceneID.SettlementMain, VoSingleton<RegionViewController>.I.expeditionData);
+            BBToolbox.I.sceneTransitioner.TransitionToScene(SceneID.SettlementMain, RegionViewController.I.expeditionData);
         }
     }
 }

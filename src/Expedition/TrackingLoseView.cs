@@ -25,7 +25,7 @@ namespace BeastBreaker.Expedition
             ToggleButtonGroup.RegisterPendingFocus(toggleButtonGroup, 999);
             
             // Fills the text with the expedition's location name each time the view is enabled.
-            settlementText.SetArguments(VoSingleton<RegionViewController>.I.expeditionData.locationName);
+            settlementText.SetArguments(RegionViewController.I.expeditionData.locationName);
         }
 
         protected override void OnDisable()

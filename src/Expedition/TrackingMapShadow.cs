@@ -19,16 +19,16 @@ namespace BeastBreaker.Expedition
         {
             AllocateRenderTexture();
 
-            VoSingleton<RegionViewController>.I.onStarted += OnStarted;
+            RegionViewController.I.onStarted += OnStarted;
             Galnefen.PlatformState.onChangeScreenSize += OnChangeScreenSize;
         }
 
         private void OnDestroy()
         {
             DeallocateRenderTexture();
-            if (VoSingleton<RegionViewController>.I != null)
+            if (RegionViewController.I != null)
             {
-                VoSingleton<RegionViewController>.I.onStarted -= OnStarted;
+                RegionViewController.I.onStarted -= OnStarted;
             }
             Galnefen.PlatformState.onChangeScreenSize -= OnChangeScreenSize;
         }

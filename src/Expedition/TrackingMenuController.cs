@@ -42,8 +42,8 @@ namespace BeastBreaker.Expedition
             // completion.
             if (result.type == UnpauseType.Custom && result.customType == "Abandon")
             {
-                VoSingleton<RegionViewController>.I.SetEndCondition(RegionEndCondition.Quit);
-                VoSingleton<RegionViewController>.I.CompleteRegion();
+                RegionViewController.I.SetEndCondition(RegionEndCondition.Quit);
+                RegionViewController.I.CompleteRegion();
             }
         }
     }

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using BeastBreaker;
 using BeastBreaker.AssetManagement;
 using BeastBreaker.Expedition;
 using UnityEngine;
@@ -13,21 +12,21 @@ namespace Shared
 
         private void Awake()
         {
-            VoSingleton<RegionViewController>.I.onStarted += OnStarted;
+            RegionViewController.I.onStarted += OnStarted;
         }
 
         private async Task OnStarted()
         {
             // Unsubscribing first makes the icon load only once, even if the region view starts
             // again.
-            VoSingleton<RegionViewController>.I.onStarted -= OnStarted;
+            RegionViewController.I.onStarted -= OnStarted;
             // The icon path and the log label both come from the current expedition's biome, so
             // they are read only after the view has started.
-            AssetManager.I.Load(VoSingleton<RegionViewController>.I.expeditionData.biome.trackingData.materialsIcon, (Sprite asset) =>
+            AssetManager.I.Load(RegionViewController.I.expeditionData.biome.trackingData.materialsIcon, (Sprite asset) =>
                 {
                     spriteRenderer.sprite = asset;
                 }, AssetGroup.Expedition,
-                $"{VoSingleton<RegionViewController>.I.expeditionData.biome.name} biome material icon for Poppy chibi"
+                $"{RegionViewController.I.expeditionData.biome.name} biome material icon for Poppy chibi"
             );
         }
     }

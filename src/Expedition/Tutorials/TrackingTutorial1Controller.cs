@@ -45,18 +45,18 @@ namespace BeastBreaker.Expedition.Tutorials {
       canvas.worldCamera = Camera.main;
       // Phases only start once the region view reports it has started, since the beast overrides
       // need a spawned beast.
-      VoSingleton<RegionViewController>.I.onStarted += OnStarted;
+      RegionViewController.I.onStarted += OnStarted;
     }
 
     private void OnDestroy() {
       // The singleton may already be gone during scene teardown, so skip the unsubscribe then.
-      if (VoSingleton<RegionViewController>.I == null) return;
-      VoSingleton<RegionViewController>.I.onStarted -= OnStarted;
+      if (RegionViewController.I == null) return;
+      RegionViewController.I.onStarted -= OnStarted;
     }
 
     private void OnStarted() {
-      VoSingleton<RegionViewController>.I.beast.moveOverride = OnMoveOverride;
-      VoSingleton<RegionViewController>.I.beast.fightBeastOverride = OnFightBeastOverride;
+      RegionViewController.I.beast.moveOverride = OnMoveOverride;
+      RegionViewController.I.beast.fightBeastOverride = OnFightBeastOverride;
       NextPhase();
     }
 
@@ -72,17 +72,17 @@ namespace BeastBreaker.Expedition.Tutorials {
     /// sent back to the nearest settlement, then the dialogue plays.
     /// </summary>
     private async Task OnFightBeastOverride() {
-      var region = VoSingleton<RegionViewController>.I.region;
+      var region = RegionViewController.I.region;
       var settlement = region.GetClosestObject(Vector3Int.zero, RegionObjectType.Settlement);
-      var leavingObj = region.GetCell(VoSingleton<RegionViewController>.I.avatarCoords).regionObject;
+      var leavingObj = region.GetCell(RegionViewController.I.avatarCoords).regionObject;
       // The exit call is not awaited here, so the move to the settlement starts straight away.
       if (leavingObj != null) leavingObj.OnAvatarExit(region);
-      VoSingleton<RegionViewController>.I.GotoCoords(settlement.coords);
+      RegionViewController.I.GotoCoords(settlement.coords);
       await ShowConvo(tryFightBeastConvo);
     }
 
     public override Task ShowConvo(AssetReferenceDialogueData dialogueData) {
-      return VoSingleton<RegionViewController>.I.dialogueController.PlayDialogue(dialogueData);
+      return RegionViewController.I.dialogueController.PlayDialogue(dialogueData);
     }
   }
 
@@ -102,27 +102,27 @@ namespace BeastBreaker.Expedition.Tutorials {
     /// gathered. The beast stays frozen so it cannot move before phase 2.
     /// </summary>
     public override async void OnBegin() {
-      VoSingleton<RegionViewController>.I.beastStatsView.GetComponent<CanvasGroup>().alpha = 0;
-      VoSingleton<RegionViewController>.I.trackingCorruptionPoolsViewController.GetComponent<CanvasGroup>().alpha = 0;
-      VoSingleton<RegionViewController>.I.companions.gameObject.SetActive(false);
-      VoSingleton<RegionViewController>.I.beast.gameObject.SetActive(false);
-      VoSingleton<RegionViewController>.I.beast.isFrozen = true;
+      RegionViewController.I.beastStatsView.GetComponent<CanvasGroup>().alpha = 0;
+      RegionViewController.I.trackingCorruptionPoolsViewController.GetComponent<CanvasGroup>().alpha = 0;
+      RegionViewController.I.companions.gameObject.SetActive(false);
+      RegionViewController.I.beast.gameObject.SetActive(false);
+      RegionViewController.I.beast.isFrozen = true;
       // The beast object is kept, only detached from its cell; it is put back on the same
       // coordinates on the second gain.
-      VoSingleton<RegionViewController>.I.region.GetCell(VoSingleton<RegionViewController>.I.beast.coords).SetObject(null);
-      VoSingleton<RegionViewController>.I.stats.materials.onGain += OnGainMaterials;
-      VoSingleton<RegionViewController>.I.recipesViewController.onOpened += OnOpenCraftingScreen;
+      RegionViewController.I.region.GetCell(RegionViewController.I.beast.coords).SetObject(null);
+      RegionViewController.I.stats.materials.onGain += OnGainMaterials;
+      RegionViewController.I.recipesViewController.onOpened += OnOpenCraftingScreen;
       await ShowConvo(introConvo);
       berryPrompt.Show();
     }
 
     public override void OnEnd() {
-      VoSingleton<RegionViewController>.I.stats.materials.onGain -= OnGainMaterials;
-      VoSingleton<RegionViewController>.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
+      RegionViewController.I.stats.materials.onGain -= OnGainMaterials;
+      RegionViewController.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
     }
 
     private void OnOpenCraftingScreen() {
-      VoSingleton<RegionViewController>.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
+      RegionViewController.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
       // Not awaited, so the dialogue runs beside the crafting screen.
       ShowConvo(craftingConvo); // don't wait, doesn't matter so much when it comes up
     }
@@ -137,12 +137,12 @@ namespace BeastBreaker.Expedition.Tutorials {
         berryPrompt.Hide();
         await ShowConvo(firstBerryConvo);
       } else if (collectedBerries == 2) {
-        VoSingleton<RegionViewController>.I.beast.gameObject.SetActive(true);
-        VoSingleton<RegionViewController>.I.region.GetCell(VoSingleton<RegionViewController>.I.beast.coords).SetObject(VoSingleton<RegionViewController>.I.beast);
+        RegionViewController.I.beast.gameObject.SetActive(true);
+        RegionViewController.I.region.GetCell(RegionViewController.I.beast.coords).SetObject(RegionViewController.I.beast);
         // The cell is read again right after the object is set, so it holds the beast here.
-        VoSingleton<RegionViewController>.I.region.GetCell(VoSingleton<RegionViewController>.I.beast.coords).regionObject.FaceLeft();
+        RegionViewController.I.region.GetCell(RegionViewController.I.beast.coords).regionObject.FaceLeft();
         await Await.Seconds(.5f);
-        await new WaitForTween(VoSingleton<RegionViewController>.I.beastStatsView.GetComponent<CanvasGroup>().DOFade(1, 1));
+        await new WaitForTween(RegionViewController.I.beastStatsView.GetComponent<CanvasGroup>().DOFade(1, 1));
         await Await.Seconds(.5f);
         await ShowConvo(beastAppearConvo);
         NextPhase();
@@ -158,14 +158,14 @@ namespace BeastBreaker.Expedition.Tutorials {
 
     public override async void OnBegin() {
       // Scouting is limited to adjacent cells while the phase waits for the first trait reveal.
-      VoSingleton<RegionViewController>.I.onlyAllowAdjacentRecon = true;
-      VoSingleton<RegionViewController>.I.onBeastTraitRevealed += OnTraitRevealed;
-      VoSingleton<RegionViewController>.I.beast.isFrozen = false;
+      RegionViewController.I.onlyAllowAdjacentRecon = true;
+      RegionViewController.I.onBeastTraitRevealed += OnTraitRevealed;
+      RegionViewController.I.beast.isFrozen = false;
       reconPrompt.Show();
     }
 
     public override void OnEnd() {
-      VoSingleton<RegionViewController>.I.onBeastTraitRevealed -= OnTraitRevealed;
+      RegionViewController.I.onBeastTraitRevealed -= OnTraitRevealed;
     }
 
     /// <summary>
@@ -185,31 +185,31 @@ namespace BeastBreaker.Expedition.Tutorials {
     public Shared.Tutorial.TutorialPrompt craftEssencePrompt;
 
     public override async void OnBegin() {
-      VoSingleton<RegionViewController>.I.recipesViewController.onOpened += OnOpenCraftingScreen;
-      VoSingleton<RegionViewController>.I.stats.onUpdateItems += OnUpdateItems;
+      RegionViewController.I.recipesViewController.onOpened += OnOpenCraftingScreen;
+      RegionViewController.I.stats.onUpdateItems += OnUpdateItems;
       
       // They may have crafted while this was async loading, so check
-      if (VoSingleton<RegionViewController>.I.stats.essence != null) {
+      if (RegionViewController.I.stats.essence != null) {
         NextPhase();
       }
     }
 
     public override void OnEnd() {
-      VoSingleton<RegionViewController>.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
-      VoSingleton<RegionViewController>.I.stats.onUpdateItems -= OnUpdateItems;
+      RegionViewController.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
+      RegionViewController.I.stats.onUpdateItems -= OnUpdateItems;
     }
 
     private void OnUpdateItems() {
-      if (VoSingleton<RegionViewController>.I.stats.essence != null) {
+      if (RegionViewController.I.stats.essence != null) {
         // Unsubscribed at once so a later item update cannot call NextPhase a second time.
-        VoSingleton<RegionViewController>.I.stats.onUpdateItems -= OnUpdateItems;
+        RegionViewController.I.stats.onUpdateItems -= OnUpdateItems;
         craftEssencePrompt.Hide();
         NextPhase();
       }
     }
 
     private async void OnOpenCraftingScreen() {
-      VoSingleton<RegionViewController>.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
+      RegionViewController.I.recipesViewController.onOpened -= OnOpenCraftingScreen;
       await ShowConvo(craftingConvo);
       craftEssencePrompt.Show();
     }
@@ -221,7 +221,7 @@ namespace BeastBreaker.Expedition.Tutorials {
 
     public override void OnBegin() {
       // Clearing the override lets a real fight with the beast happen from here on.
-      VoSingleton<RegionViewController>.I.beast.fightBeastOverride = null;
+      RegionViewController.I.beast.fightBeastOverride = null;
       ShowConvo(convo);
     }
 

@@ -20,16 +20,16 @@ namespace BeastBreaker.Expedition.Tutorials {
     protected override void Init() {
       SetupPhases(phase1, phase2);
       canvas.worldCamera = Camera.main;
-      VoSingleton<RegionViewController>.I.onStarted += OnStarted;
+      RegionViewController.I.onStarted += OnStarted;
     }
 
     private void OnDestroy() {
-      if (VoSingleton<RegionViewController>.I == null) return;
-      VoSingleton<RegionViewController>.I.onStarted -= OnStarted;
+      if (RegionViewController.I == null) return;
+      RegionViewController.I.onStarted -= OnStarted;
     }
 
     private void OnStarted() {
-      VoSingleton<RegionViewController>.I.beast.fightBeastOverride = OnFightBeastOverride;
+      RegionViewController.I.beast.fightBeastOverride = OnFightBeastOverride;
       NextPhase();
     }
 
@@ -38,22 +38,22 @@ namespace BeastBreaker.Expedition.Tutorials {
     /// object and the dialogue plays, all before the move back to the settlement.
     /// </summary>
     private async Task OnFightBeastOverride() {
-      var region = VoSingleton<RegionViewController>.I.region;
+      var region = RegionViewController.I.region;
       var settlement = region.GetClosestObject(Vector3Int.zero, RegionObjectType.Settlement);
-      var leavingObj = region.GetCell(VoSingleton<RegionViewController>.I.avatarCoords).regionObject;
+      var leavingObj = region.GetCell(RegionViewController.I.avatarCoords).regionObject;
       // Range 1 covers the avatar cell and its direct neighbours.
       const int extraHideRange = 1;
-      var extraHideCells = region.GetCellsInRange(VoSingleton<RegionViewController>.I.avatarCoords, extraHideRange);
+      var extraHideCells = region.GetCellsInRange(RegionViewController.I.avatarCoords, extraHideRange);
       foreach (var cell in extraHideCells) {
         await cell.SetVisible(false);
       }
       if (leavingObj != null) await leavingObj.OnAvatarExit(region);
       await ShowConvo(tryFightBeastConvo);
-      VoSingleton<RegionViewController>.I.GotoCoords(settlement.coords);
+      RegionViewController.I.GotoCoords(settlement.coords);
     }
 
     public override Task ShowConvo(AssetReferenceDialogueData dialogueData) {
-      return VoSingleton<RegionViewController>.I.dialogueController.PlayDialogue(dialogueData);
+      return RegionViewController.I.dialogueController.PlayDialogue(dialogueData);
     }
   }
 
@@ -64,17 +64,17 @@ namespace BeastBreaker.Expedition.Tutorials {
     public AssetReferenceDialogueData discoverBeastConvo;
 
     public override void OnBegin() {
-      VoSingleton<RegionViewController>.I.companions.gameObject.SetActive(false);
-      VoSingleton<RegionViewController>.I.beast.onBecameVisible += OnRevealBeast;
-      VoSingleton<RegionViewController>.I.preMoveValidation += PreMoveValidation;
-      VoSingleton<RegionViewController>.I.stats.onUpdateBuff += OnUpdateBuff;
+      RegionViewController.I.companions.gameObject.SetActive(false);
+      RegionViewController.I.beast.onBecameVisible += OnRevealBeast;
+      RegionViewController.I.preMoveValidation += PreMoveValidation;
+      RegionViewController.I.stats.onUpdateBuff += OnUpdateBuff;
       ShowConvo(introConvo); // don't wait
     }
 
     public override void OnEnd() {
-      VoSingleton<RegionViewController>.I.beast.onBecameVisible -= OnRevealBeast;
-      VoSingleton<RegionViewController>.I.preMoveValidation -= PreMoveValidation;
-      VoSingleton<RegionViewController>.I.stats.onUpdateBuff -= OnUpdateBuff;
+      RegionViewController.I.beast.onBecameVisible -= OnRevealBeast;
+      RegionViewController.I.preMoveValidation -= PreMoveValidation;
+      RegionViewController.I.stats.onUpdateBuff -= OnUpdateBuff;
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ namespace BeastBreaker.Expedition.Tutorials {
     /// </summary>
     private void OnUpdateBuff(RegionStats.BeastBuff buff) {
       if (buff.wasActivated) {
-        VoSingleton<RegionViewController>.I.stats.onUpdateBuff -= OnUpdateBuff;
+        RegionViewController.I.stats.onUpdateBuff -= OnUpdateBuff;
         NextPhase();
       }
     }
@@ -93,7 +93,7 @@ namespace BeastBreaker.Expedition.Tutorials {
     /// </summary>
     private bool PreMoveValidation(Region region, Vector3Int coords) {
       var settlement = region.GetClosestObject(Vector3Int.zero, RegionObjectType.Settlement);
-      if (VoSingleton<RegionViewController>.I.avatarCoords == settlement.coords && region.GetDistance(coords, settlement.coords) <= 1) {
+      if (RegionViewController.I.avatarCoords == settlement.coords && region.GetDistance(coords, settlement.coords) <= 1) {
         ShowConvo(goFurtherConvo); // don't wait
         return false;
       }
@@ -101,7 +101,7 @@ namespace BeastBreaker.Expedition.Tutorials {
     }
 
     private void OnRevealBeast() {
-      VoSingleton<RegionViewController>.I.beast.onBecameVisible -= OnRevealBeast;
+      RegionViewController.I.beast.onBecameVisible -= OnRevealBeast;
       ShowConvo(discoverBeastConvo); // don't wait
     }
   }
@@ -112,7 +112,7 @@ namespace BeastBreaker.Expedition.Tutorials {
 
     public override async void OnBegin() {
       // From this phase on, fighting the beast uses the normal flow again.
-      VoSingleton<RegionViewController>.I.beast.fightBeastOverride = null;
+      RegionViewController.I.beast.fightBeastOverride = null;
       await ShowConvo(introConvo);
     }
 

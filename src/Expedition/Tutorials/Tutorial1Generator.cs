@@ -12,7 +12,7 @@ namespace BeastBreaker.Expedition.Tutorials {
 
       var setPrefabTasks = new List<Task>();
       void SetObjectPrefab(RegionObjectType type, Vector3Int? coords) {
-        var objectPrefab = VoSingleton<RegionViewController>.I.objectPrefabs[type];
+        var objectPrefab = RegionViewController.I.objectPrefabs[type];
         // With null coords a random valid cell is picked; a null cell means no cell was found, and
         // then the object is skipped with a warning.
         var cell = coords != null

@@ -14,7 +14,7 @@ namespace BeastBreaker.Expedition.Tutorials {
       // With null coords a random valid cell is picked. If no cell is found, the object is skipped
       // with a warning.
       void SetObjectPrefab(RegionObjectType type, Vector3Int? coords) {
-        var objectPrefab = VoSingleton<RegionViewController>.I.objectPrefabs[type];
+        var objectPrefab = RegionViewController.I.objectPrefabs[type];
         var cell = coords != null
           ? region.GetCell(coords.Value)
           : region.allCells.PickRandom(c => objectPrefab.IsValidCell(c, region));
