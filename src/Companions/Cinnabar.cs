@@ -18,7 +18,7 @@ namespace BeastBreaker.Companions
             // No path is needed; the effect is remote and the companion stays put.
             if (cell.isVisible && cell.regionObject != null && cell.regionObject.type == RegionObjectType.Beast)
             {
-                Beast beast = (cell.regionObject as Beast);
+                Beast beast = cell.regionObject as Beast;
                 beast.alwaysVisible = true;
                 sonar.SetActive(true);
                 // Passing false keeps the sonar's local offset, so it centres on and follows the

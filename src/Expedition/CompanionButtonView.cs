@@ -7,7 +7,6 @@ using Galnefen;
 using Galnefen.Attributes;
 using Galnefen.Localization;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -60,7 +59,7 @@ namespace BeastBreaker.Expedition
             {
                 // Hidden until the sprite loads so a stale icon from a pooled button is not shown.
                 icon.enabled = false;
-                AssetManager.I.Load<Sprite>((AssetReference)companion.icon, asset =>
+                AssetManager.I.Load<Sprite>(companion.icon, asset =>
                 {
                     icon.sprite = asset;
                     icon.enabled = true;
@@ -75,7 +74,7 @@ namespace BeastBreaker.Expedition
         private void OnScriptChanged()
         {
             speechBubble.gameObject.SetActive(companion.dialogueScript != null);
-            (speechBubble.group as ToggleButtonGroup).BuildSortedToggleList(speechBubble.group.transform as RectTransform);
+            speechBubble.group.BuildSortedToggleList(speechBubble.group.transform as RectTransform);
         }
 
         private void OnTalk()
@@ -83,7 +82,7 @@ namespace BeastBreaker.Expedition
             if (companion.dialogueScript != null)
             {
                 RegionViewController.I.dialogueController.PlayDialogue(new[] { companion.dialogueScript });
-                (speechBubble.group as ToggleButtonGroup).LoseFocus(true);
+                speechBubble.group.LoseFocus(true);
                 // Clearing the script hides the bubble, so each dialogue is played only once.
                 companion.SetDialogueScript(null);
             }

@@ -4,7 +4,6 @@ using DG.Tweening;
 using UnityAsync;
 using Galnefen.Localization;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 
 namespace BeastBreaker.Expedition
@@ -34,7 +33,7 @@ namespace BeastBreaker.Expedition
         {
             // The icon is loaded before the texts are filled and before isVisible is set, so
             // nothing is shown until the sprite is ready.
-            sprite.sprite = await AssetManager.I.Load<Sprite>((AssetReference) expeditionData.nextClueIcon, AssetGroup.FluxLobby, "clue icon for popup");
+            sprite.sprite = await AssetManager.I.Load<Sprite>(expeditionData.nextClueIcon, AssetGroup.FluxLobby, "clue icon for popup");
             
             nameLabel.SetArguments(expeditionData.quest.clues.name);
             descriptionLabel.SetString(expeditionData.quest.clues.description);
