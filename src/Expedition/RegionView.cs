@@ -87,8 +87,6 @@ namespace BeastBreaker.Expedition {
             var rootPos = canvasTransform.InverseTransformPoint(worldPos);
             var regionHeight = (this.regionHeight * (canvasTransform.rect.height / playfield.rect.height));
 
-            // aspect = width / height
-            var aspect = worldCamera.camera.aspect;
             // Dividing by the camera aspect turns the needed width into an equivalent height, so
             // both can be compared against orthographicSize, which measures height.
             var regionWidth = (this.regionWidth * (canvasTransform.rect.width / playfield.rect.width)) / worldCamera.camera.aspect;
