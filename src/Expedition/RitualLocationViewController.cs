@@ -72,22 +72,21 @@ namespace BeastBreaker.Expedition
             {
                 var region = RegionViewController.I.region;
                 var regionViewController = RegionViewController.I;
-                var avatarCoords = regionViewController.avatarCoords;
                 // Three hex axes, each as a pair of opposite cube-coordinate steps; for example,
                 // down+forward is (0,-1,1) and its opposite is (0,1,-1).
-                var ids = new[] { new[] { Vector3Int.down + Vector3Int.forward, Vector3Int.up + Vector3Int.back }, new[] { Vector3Int.right + Vector3Int.back, Vector3Int.left + Vector3Int.forward }, new[] { Vector3Int.left + Vector3Int.up, Vector3Int.right + Vector3Int.down } };
+                var axes = new[] { new[] { Vector3Int.down + Vector3Int.forward, Vector3Int.up + Vector3Int.back }, new[] { Vector3Int.right + Vector3Int.back, Vector3Int.left + Vector3Int.forward }, new[] { Vector3Int.left + Vector3Int.up, Vector3Int.right + Vector3Int.down } };
                 
-                var list = new List<(RegionCell cell, Vector3Int id)>();
+                var list = new List<(RegionCell cell, Vector3Int direction)>();
                 
-                foreach (var idArray in ids)
+                foreach (var axis in axes)
                 {
                     // The list is reset per axis, so only the cells of an axis that actually
                     // reaches the ritual cell get indicators.
                     list.Clear();
                     var foundRitual = false;
-                    foreach (var id in idArray)
+                    foreach (var direction in axis)
                     {
-                        var targetCoords = avatarCoords + id;
+                        var targetCoords = currentCoords + direction;
                         var targetCell = region.GetCell(targetCoords);
                         // Walks outward until GetCell returns null, meaning the step has left the
                         // region; the ritual check comes before the visibility filter, so a hidden
@@ -103,10 +102,10 @@ namespace BeastBreaker.Expedition
                             // one only if no obstacle stands on them.
                             if (targetCell.isVisible || (targetCell.wasVisible && (targetCell.regionObject == null || targetCell.regionObject.type != RegionObjectType.Obstacle)))
                             {
-                                list.Add((targetCell, id));
+                                list.Add((targetCell, direction));
                             }
 
-                            targetCoords = targetCoords + id;
+                            targetCoords = targetCoords + direction;
                             targetCell = region.GetCell(targetCoords);
                         }
                     }
@@ -115,11 +114,11 @@ namespace BeastBreaker.Expedition
                     {
                         // Both directions of the axis are drawn, including cells on the side away
                         // from the ritual.
-                        foreach (var (cell, id) in list)
+                        foreach (var (cell, direction) in list)
                         {
                             var cellView = regionViewController.view.GetViewForCell(cell);
                             var directionIndicator = directionIndicatorPool.Spawn<RitualLocationDirectionIndicator>();
-                            directionIndicator.SetData(cellView.transform.position, id);
+                            directionIndicator.SetData(cellView.transform.position, direction);
                         }
                     }
                 }
