@@ -43,7 +43,7 @@ namespace BeastBreaker
                 timeLeft -= Time.deltaTime;
                 float fade = Mathf.Clamp01(timeLeft / duration);
                 float phase = (duration - timeLeft) * frequency;
-                next = new Vector3(MathF.Sin(phase * 6.2831853f), MathF.Cos(phase * 4.712389f), 0f) * (amplitude * fade);
+                next = new Vector3(MathF.Sin(phase * MathF.Tau), MathF.Cos(phase * 4.712389f), 0f) * (amplitude * fade);
             }
             if (next.x == offset.x && next.y == offset.y) return;
             transform.localPosition = transform.localPosition - offset + next;
