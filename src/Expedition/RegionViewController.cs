@@ -640,7 +640,7 @@ namespace BeastBreaker.Expedition {
             var curObject = region.GetCell(avatarCoords).regionObject;
 
             // OnAvatarEnter() could lead to discovering a quest and thus calling FinishQuest, which would destroy the CompleteView and cause a big error here (because VoSingleton).
-            // So we'll check for quest-complete after that's isGainedObject.
+            // So we'll check for quest-complete after that's done.
             if (curObject != null && !isInitialization) {
                 await curObject.OnAvatarEnter(region);
             }
