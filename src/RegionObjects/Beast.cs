@@ -75,8 +75,6 @@ namespace BeastBreaker.RegionObjects
 				//wait a little bit before moving
 				await Await.Seconds(.2f);
 
-				Vector3Int start = coords;
-
 				Vector3Int? newCoords = moveOverride?.Invoke();
 
 				RegionObject closestRegionObject = region.GetClosestObject(coords, RegionObjectType.CorruptionPool, RegionObjectType.Lure);
