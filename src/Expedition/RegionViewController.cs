@@ -500,22 +500,22 @@ namespace BeastBreaker.Expedition {
                     plane.Raycast(ray, out float rayDist);
                     pos = ray.GetPoint(rayDist);
                 }
-                var precisePos = view.GetCellAtPoint(pos);
+                var cellAtPoint = view.GetCellAtPoint(pos);
 
                 // Highlighting is disabled when the mouse is hovering over a UI element
                 if (ToggleButtonGroup.IsAnythingFocusedOrPending("Default")) {
-                    precisePos = null;
+                    cellAtPoint = null;
                 }
                 
                 // The tile info view is refreshed only when the highlighted cell changes, not
                 // every frame.
-                if (precisePos != highlightedCell) {
-                    highlightedCell = precisePos;
+                if (cellAtPoint != highlightedCell) {
+                    highlightedCell = cellAtPoint;
 
                     tileHighlight.gameObject.SetActive(highlightedCell != null);
 
                     if (highlightedCell != null) {
-                        tileHighlight.transform.position = view.GetViewForCell(precisePos).transform.position;
+                        tileHighlight.transform.position = view.GetViewForCell(cellAtPoint).transform.position;
 
                         // Tiles not seen yet show as unknown. Tiles that were seen but had no
                         // object show as empty. Otherwise the last object seen there is shown.
@@ -546,32 +546,32 @@ namespace BeastBreaker.Expedition {
                     plane.Raycast(ray, out float rayDist);
                     pos = ray.GetPoint(rayDist);
                 }
-                var precisePos = view.GetCellAtPoint(pos);
+                var cellAtPoint = view.GetCellAtPoint(pos);
 
                 isResolving = true;
 
-                if (precisePos != null) {
+                if (cellAtPoint != null) {
                     // With no validator, every click is allowed.
-                    if (preMoveValidation?.Invoke(region, precisePos.coords) ?? true) {
+                    if (preMoveValidation?.Invoke(region, cellAtPoint.coords) ?? true) {
                         // An external onClickCoords handler takes over clicks completely and
                         // replaces the default move behaviour.
                         if (onClickCoords == null) {
                             // Clicking the current tile re-triggers its object instead of moving.
-                            if (precisePos.coords == avatarCoords) {
+                            if (cellAtPoint.coords == avatarCoords) {
                                 RegionObject cur = region.GetCell(avatarCoords).regionObject;
 
                                 if (cur != null) {
                                     await cur.OnReClicked(region);
                                 }
-                            } else if (precisePos.regionObject == null || !precisePos.regionObject.blocksPath) {
-                                await GotoCoords(precisePos.coords);
-                            } else if (precisePos.regionObject != null && precisePos.regionObject.blocksPath) {
+                            } else if (cellAtPoint.regionObject == null || !cellAtPoint.regionObject.blocksPath) {
+                                await GotoCoords(cellAtPoint.coords);
+                            } else if (cellAtPoint.regionObject != null && cellAtPoint.regionObject.blocksPath) {
                                 // This assumes any path-blocking object is an Obstacle. The
                                 // as-cast gives null for other types.
-                                SoundController.I.PlayOneShot((precisePos.regionObject as Obstacle).blockMoveSound);
+                                SoundController.I.PlayOneShot((cellAtPoint.regionObject as Obstacle).blockMoveSound);
                             }
                         } else {
-                            await onClickCoords.Invoke(region, precisePos.coords);
+                            await onClickCoords.Invoke(region, cellAtPoint.coords);
                         }
                     }
                 }
