@@ -60,9 +60,9 @@ namespace BeastBreaker.Expedition
                 {
                     cost = consumableData.craftCost;
                 }
-                else if (selectedItem is EssenceData elementData)
+                else if (selectedItem is EssenceData essenceData)
                 {
-                    cost = elementData.craftCost;
+                    cost = essenceData.craftCost;
                 }
                 return isFree || (cost != null && cost <= RegionViewController.I.stats.materials);
             }
