@@ -24,29 +24,29 @@ namespace BeastBreaker.Companions
                     await TravelTo(path, true);
                     await character.PlayUseAbility();
 
-                    List<RegionCell> cellsToReveal = new List<RegionCell>();
-                    cellsToReveal.Add(cell);
-                    cellsToReveal.AddRange(cell.neighbors);
+                    List<RegionCell> cellsToGather = new List<RegionCell>();
+                    cellsToGather.Add(cell);
+                    cellsToGather.AddRange(cell.neighbors);
 
-                    int countFood = 0;
-                    foreach (var cellToReveal in cellsToReveal)
+                    int countMaterials = 0;
+                    foreach (var cellToGather in cellsToGather)
                     {
-                        if (cellToReveal.regionObject == null)
+                        if (cellToGather.regionObject == null)
                             continue;
 
                         // Material object
-                        if (cellToReveal.regionObject is RegionObjects.Material material)
+                        if (cellToGather.regionObject is RegionObjects.Material material)
                         {
                             // Totals material value, not object count; e.g. values 1 and 3 give 4
                             // materials.
-                            countFood += material.materialValue;
-                            await region.DestroyObject(cellToReveal.regionObject);
+                            countMaterials += material.materialValue;
+                            await region.DestroyObject(cellToGather.regionObject);
                         }
                     }
 
                     // Shown even when nothing was found, as "+0 materials!".
-                    RegionViewController.I.Stamp($"+{countFood} materials!", targetCoords, RegionViewController.I.companionAbilityColor);
-                    await region.stats.materials.Gain(countFood);
+                    RegionViewController.I.Stamp($"+{countMaterials} materials!", targetCoords, RegionViewController.I.companionAbilityColor);
+                    await region.stats.materials.Gain(countMaterials);
                     
                     path.Reverse();
                     await TravelTo(path);
