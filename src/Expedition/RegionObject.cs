@@ -126,7 +126,6 @@ namespace BeastBreaker.Expedition
         /// </summary>
         public bool IsValidCell(RegionCell cell, Region region)
         {
-            Vector3Int offset = cell.coords;
             if (cell.regionObject != null)
             {
                 return false;
@@ -135,7 +134,7 @@ namespace BeastBreaker.Expedition
             {
                 // The range is minDist - 1, so for example minDist 3 rejects objects 2 or fewer
                 // cells away and allows distance 3.
-                if (region.IsObjectInRange(offset, spawnRelationship.minDist - 1 , spawnRelationship.otherObject))
+                if (region.IsObjectInRange(cell.coords, spawnRelationship.minDist - 1 , spawnRelationship.otherObject))
                 {
                     return false;
                 }
