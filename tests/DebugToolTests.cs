@@ -110,6 +110,21 @@ namespace BeastBreaker.Tests
         }
 
         [Fact]
+        public void SwitchingOutTheCompanionWhosePromptIsOpenFreesTheMap()
+        {
+            Start();
+            scene.Press("Granny");
+            Run("Switch Companion");
+            Choose("Granny");
+            Choose("Jonquil");
+            var cell = NearestFree();
+            scene.Click(cell.coords);
+            Talk();
+            Assert.Equal(cell.coords, rvc.avatarCoords);
+            Assert.DoesNotContain("[error]", printed.ToString());
+        }
+
+        [Fact]
         public void ReactivateCompanionMakesAUsedCompanionUsableAgain()
         {
             Start();

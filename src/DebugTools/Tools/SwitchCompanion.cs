@@ -43,6 +43,12 @@ namespace BeastBreaker.DebugTools.Tools
                 Addressables.Release(request);
                 await Await.Until(() => companion.character != null);
                 Companion old = RegionViewController.I.chosenCompanions[choice];
+                // A companion with its prompt open is deselected as the prompt's cancel does, so its
+                // click handler leaves the map before it leaves the party.
+                if (RegionViewController.I.companions.selectedCompanion == old && RegionViewController.I.onClickCoords != null)
+                {
+                    await old.Deselect(false);
+                }
                 RegionViewController.I.party.RemoveCharacter(old.character);
                 RegionViewController.I.party.AddCharacter(companion.character);
                 RegionViewController.I.ReformateParty();
